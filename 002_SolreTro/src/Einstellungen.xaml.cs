@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using SolreTro.ExMath;
 using System.Xml;
 using System.Windows.Media.Animation;
 

@@ -42,8 +42,8 @@ namespace SolreTro
         {
             if (!allowDuplicate)
             {
-                // Removing an entry while i moves forward skips the item that slides into index i.
-                for (int i = 0; i < q.Count; ++i)
+                // Walks backwards, so removing an entry does not skip the one after it.
+                for (int i = q.Count - 1; i >= 0; --i)
                 {
                     if (q[i][0] == element)
                         q.RemoveAt(i);

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Documents;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using System.Windows.Xps.Packaging;
+
+namespace SolreTro
+{
+    /// <summary>
+    /// An XPS slide deck. Its pages are rendered by WPF, so LoadThumbnailsAsync must be called on
+    /// the UI thread; the cached PNG files are then read like those of PdfDoc.
+    /// </summary>
+    public class XpsDoc : MultiPageFoil
+    {
+        public XpsDoc(string Path) : base(Path, 2) { }
+        public XpsDoc(string Path, string Bezeichnung, bool Markiert) : base(Path, Bezeichnung, Markiert, 2) { }
+
+        public override async Task LoadThumbnailsAsync(bool overwrite)
+        {
+            if (overwrite || (!overwrite && foilThumbnails == null))
+            {
+                this.thumbnailLProgress = 0;
+                try
+                {
+                    if (!Directory.Exists(this.CachePfad))
+                        Directory.CreateDirectory(this.CachePfad);
+                    using (XpsDocument xpsDoc = new XpsDocument(this.path, FileAccess.Read))
+                    {
+                        DocumentPaginator paginator = xpsDoc.GetFixedDocumentSequence().DocumentPaginator;
+                        paginator.ComputePageCount();
+                        int pageCount = paginator.PageCount;
+                        // With the setting on, one black page is appended after the last real page.
+                        if (Einstellungen.XpsLastFoilBlack)
+                            pageCount++;
+                        foilThumbnails = new BitmapImage[pageCount];
+
+                        for (int i = 0; i < pageCount; i++)
+                        {
+                            string pngPath = this.CachePfad + @"\" + i.ToString() + ".png";
+                            if (Einstellungen.XpsLastFoilBlack && i == pageCount - 1)
+                                createBlackPng(pngPath, foilThumbnails[0].PixelWidth, foilThumbnails[0].PixelHeight);
+                            else
+                                renderPageToPng(paginator.GetPage(i), Bildschirme.ImgDecodeHeight, pngPath);
+
+                            var vorschau = new BitmapImage();
+                            vorschau.BeginInit();
+                            vorschau.CacheOption = BitmapCacheOption.OnLoad;
+                            vorschau.DecodePixelHeight = Einstellungen.PreviewDecodeHeight;
+                            vorschau.UriSource = new Uri(pngPath);
+                            vorschau.EndInit();
+                            vorschau.Freeze();
+                            foilThumbnails[i] = vorschau;
+                            this.thumbnailLProgress = HelperMethods.NumberClipping((Convert.ToInt32((Convert.ToDouble(i) / Convert.ToDouble(this.Seitenanzahl)) * 100)), 99);
+                            // Lets the window redraw between two pages.
+                            await Dispatcher.Yield(DispatcherPriority.Background);
+                        }
+                    }
+                    this.Fehlertext = "";
+                }
+                catch (Exception ex)
+                {
+                    foilThumbnails = null;
+                    this.Fehlertext = ex.Message;
+                }
+                if (Seitenanzahl > 0)
+                    foilImgs = new BitmapImage[this.Seitenanzahl];
+                this.thumbnailLProgress = 100;
+            }
+        }
+
+        /// <summary>
+        /// Renders the page on white at the given pixel height, keeping its aspect ratio.
+        /// </summary>
+        private static void renderPageToPng(DocumentPage page, int height, string pngPath)
+        {
+            double scale = height / page.Size.Height;
+            int width = Convert.ToInt32(page.Size.Width * scale);
+
+            DrawingVisual background = new DrawingVisual();
+            using (DrawingContext dc = background.RenderOpen())
+                dc.DrawRectangle(Brushes.White, null, new Rect(page.Size));
+
+            // The dpi carries the scale, so one device-independent unit of the page becomes scale
+            // pixels.
+            RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, 96 * scale, 96 * scale, PixelFormats.Pbgra32);
+            bitmap.Render(background);
+            bitmap.Render(page.Visual);
+            bitmap.Freeze();
+
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            using (FileStream fs = new FileStream(pngPath, FileMode.Create))
+                encoder.Save(fs);
+        }
+
+        public override async Task LoadContentAsync(bool overwrite)
+        {
+            if (this.GetFoilImg(seite) == null || overwrite)
+            {
+                var pagesToLoad = new List<int>() { this.seite };
+                await pagesAsImgsToArray(pagesToLoad);
+            }
+            roomUp();
+        }
+
+        /// <summary>
+        /// Reads the cached PNG files of the pages; that needs no rendering, so it runs off the UI
+        /// thread.
+        /// </summary>
+        private async Task pagesAsImgsToArray(List<int> pageNumbers)
+        {
+            if (pageNumbers.Count > 0)
+            {
+                if (foilThumbnails == null)
+                    await LoadThumbnailsAsync(true);
+                if (foilThumbnails != null)
+                {
+                    await Task.Run(() =>
+                    {
+                        try
+                        {
+                            for (int i = 0; i < pageNumbers.Count; i++)
+                            {
+                                var fullImg = new BitmapImage();
+                                fullImg.BeginInit();
+                                fullImg.CacheOption = BitmapCacheOption.OnLoad;
+                                fullImg.UriSource = new Uri(this.CachePfad + @"\" + pageNumbers[i] + ".png");
+                                fullImg.EndInit();
+                                fullImg.Freeze();
+                                foilImgs[pageNumbers[i]] = fullImg;
+                            }
+                            this.Fehlertext = "";
+                        }
+                        catch (Exception ex)
+                        {
+                            this.Fehlertext = ex.Message;
+                        }
+                    });
+                }
+            }
+        }
+
+        public override async Task LoadPagesAroundAsync(bool overwrite, int additionalPageNumber)
+        {
+            var pagesToLoad = this.getPageNumbersToLoad(overwrite, additionalPageNumber);
+            await pagesAsImgsToArray(pagesToLoad);
+            roomUp();
+        }
+
+        public override async Task<bool> PrepareNextAvImg()
+        {
+            if (avSeite + 1 < Seitenanzahl)
+            {
+                avSeite++;
+                if (this.GetFoilImg(avSeite) == null)
+                    await pagesAsImgsToArray(new List<int>() { avSeite });
+                roomUp();
+            }
+            return avSeite == Seitenanzahl - 1;
+        }
+
+        public override void SetNextAvImg(int page)
+        {
+            if (page < Seitenanzahl)
+                avSeite = page - 1;
+        }
+
+        protected override async Task refresh()
+        {
+            HelperMethods.TryDeleteDirectory(this.OldCachePfad);
+            foilImgs = null;
+            foilThumbnails = null;
+            await this.LoadThumbnailsAsync(true);
+            if (seite >= Seitenanzahl)
+                seite = 0;
+            this.ResetAvSeite();
+        }
+
+        public override void DestroyContent()
+        {
+            if (foilImgs != null)
+                for (int i = 0; i < foilImgs.Length; i++)
+                    foilImgs[i] = null;
+        }
+
+        public sealed override void Dispose()
+        {
+            if (!isDisposed)
+            {
+                foilThumbnails = null;
+                foilImgs = null;
+                clearFileInfo();
+                GC.SuppressFinalize(this);
+                isDisposed = true;
+            }
+        }
+    }
+}
