@@ -347,7 +347,7 @@ namespace SolreTro
                 mPlayer = null;
                 if (vlcSrcProvider != null)
                 {
-                    Stop();
+                    vlcSrcProvider.MediaPlayer.Stop();
                     vlcSrcProvider.Dispose();
                 }
                 vlcSrcProvider = null;
@@ -366,12 +366,12 @@ namespace SolreTro
         {
             if (!isOpening && (overwrite || !isOpened))
             {
-                isOpening = true;
                 Fehlertext = "";
                 if (isOpened)
                 {
                     DestroyContent();
                 }
+                isOpening = true;
                 if (UsesVLC)
                 {
                     // Both flags are set before Play because the Playing event may fire as soon as

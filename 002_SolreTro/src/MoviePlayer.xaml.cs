@@ -346,7 +346,7 @@ namespace SolreTro
                 {
                     if(currPlaying.IsOpened)
                     {
-                        if (initWMPVolume)
+                        if (initWMPVolume && !currPlaying.UsesVLC)
                         {
                             currPlaying.MPlayer.Volume = 1.0;
                             initWMPVolume = false;

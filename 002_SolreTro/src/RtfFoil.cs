@@ -122,8 +122,13 @@ namespace SolreTro
 
         public static void FillFoilWithRtf(FlowDocument fd, string foilData)
         {
-            // Blank data leaves the document as it is, so a freshly created foil shows empty.
-            if (foilData.Trim() != "")
+            // Blank data empties the document, so a freshly created foil shows empty even in a
+            // reused document.
+            if (foilData.Trim() == "")
+            {
+                fd.Blocks.Clear();
+            }
+            else
             {
                 TextRange range = new TextRange(fd.ContentStart, fd.ContentEnd);
                 using (MemoryStream ms = new MemoryStream())

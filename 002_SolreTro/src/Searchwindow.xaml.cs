@@ -129,7 +129,13 @@ namespace SolreTro
             }
             else
             {
-                searchResults.Clear();
+                // A running search stops instead of going on with the old pattern.
+                waitingSearchPattern = "";
+                newSearchPatternArrived = true;
+                lock (collectionLockObject)
+                {
+                    searchResults.Clear();
+                }
             }
         }
 
@@ -157,8 +163,13 @@ namespace SolreTro
                         {
                             i = 0;
                             searchPattern = waitingSearchPattern;
-                            searchResults.Clear();
+                            lock (collectionLockObject)
+                            {
+                                searchResults.Clear();
+                            }
                             newSearchPatternArrived = false;
+                            if (searchPattern == "")
+                                break;
                         }
 
                         try

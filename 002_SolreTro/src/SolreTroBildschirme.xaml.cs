@@ -178,11 +178,12 @@ namespace SolreTro
             {
                 return;
             }
-            // The old flag must be cleared first so only one monitor is marked. Unlike GetScreens,
-            // imgDecodeHeight keeps its old value here.
+            // The old flag must be cleared first so only one monitor is marked. As in GetScreens,
+            // pages are then decoded at the new monitor's height.
             presentationMonitor.IsPresentationMon = false;
             presentationMonitor = selected;
             presentationMonitor.IsPresentationMon = true;
+            imgDecodeHeight = Convert.ToInt32(presentationMonitor.MonitorHeight);
             placeRendererCallback(false);
             initHinweisButton();
         }

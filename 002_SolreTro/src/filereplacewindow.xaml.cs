@@ -145,7 +145,8 @@ namespace SolreTro
                         {
                             if (first[k] != testItem.Path[k])
                             {
-                                first = first.Remove(k);
+                                // The root ends at the last folder boundary before the difference.
+                                first = first.Remove(first.LastIndexOf('\\', k - 1));
                                 break;
                             }
                         }

@@ -136,9 +136,9 @@ namespace SolreTro
             {
                 if (File.Exists(Einstellungen.FreezerPaths[i]))
                 {
-                    // Files ending in ".mmf" load as text slides, and anything else loads as an
-                    // image.
-                    if (Einstellungen.FreezerPaths[i].Remove(0, Einstellungen.FreezerPaths[i].LastIndexOf('.')) == ".mmf")
+                    // Files ending in ".mmf", in any case, load as text slides, and anything else
+                    // loads as an image.
+                    if (Einstellungen.FreezerPaths[i].Remove(0, Einstellungen.FreezerPaths[i].LastIndexOf('.')).ToLowerInvariant() == ".mmf")
                         {
                             frz[i].FrzContent = new RtfFoil(Einstellungen.FreezerPaths[i]);
                         }
