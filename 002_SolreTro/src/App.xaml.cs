@@ -21,18 +21,15 @@ namespace SolreTro
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            writeCrashLog(e.Exception);
-            e.Handled = true;
-            Shutdown(1);
+            crash(e.Exception);
         }
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            writeCrashLog(e.ExceptionObject as Exception);
-            Environment.Exit(1);
+            crash(e.ExceptionObject as Exception);
         }
 
-        private static void writeCrashLog(Exception ex)
+        private static void crash(Exception ex)
         {
             try
             {
@@ -41,6 +38,7 @@ namespace SolreTro
                     OsInfo.FullWindowsName + "\r\n" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "\r\n\r\n" + ex);
             }
             catch { }
+            Environment.Exit(1);
         }
     }
 }
