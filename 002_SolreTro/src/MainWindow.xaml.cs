@@ -221,7 +221,7 @@ namespace SolreTro
             if (!renderer.ObjectDestroyAllowed(elem.ObjectId))
                 renderer.Render(null, false);
             if (mvPlayer.MovieObjectId == elem.ObjectId)
-                mvPlayer.CloseMovie(true, false);
+                closeMovie();
             if (shownElem == elem)
                 shownElem = null;
             toDestroy.Remove(elem);
@@ -260,7 +260,7 @@ namespace SolreTro
             shownElem = elem;
 
             if (elem == null || mvPlayer.MovieObjectId != elem.ObjectId)
-                mvPlayer.CloseMovie(true, false);
+                closeMovie();
             if (gridView.Visibility == Visibility.Visible && elem != gridDeck)
                 gridView.Close(false);
 
@@ -277,7 +277,10 @@ namespace SolreTro
                 return;
 
             if (elem is Movie)
+            {
                 mvPlayer.OpenMovie((Movie)elem);
+                mvPlayer.IsEnabled = mvPlayer.MovieObjectId == elem.ObjectId;
+            }
             // A slide overview closed by the program rather than the user comes back for the next
             // deck.
             if (elem is MultiPageFoil && !gridView.ClosedByUser && gridView.Visibility != Visibility.Visible)
@@ -292,6 +295,15 @@ namespace SolreTro
                     toDestroy.RemoveAt(i);
                 }
             }
+        }
+
+        /// <summary>
+        /// The movie controls take input only while a movie is open in them.
+        /// </summary>
+        private void closeMovie()
+        {
+            mvPlayer.CloseMovie(true, false);
+            mvPlayer.IsEnabled = false;
         }
 
         /// <summary>
@@ -638,7 +650,7 @@ namespace SolreTro
             }
 
             renderer.Render(null, false);
-            mvPlayer.CloseMovie(true, false);
+            closeMovie();
             shownElem = null;
             toDestroy.Clear();
             List<ElementBasic> old = ablauf.ToList();

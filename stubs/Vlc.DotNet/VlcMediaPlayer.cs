@@ -2,6 +2,7 @@
 // program calls and hands each call on to LibVLCSharp's MediaPlayer.
 using System;
 using System.IO;
+using System.Threading;
 using LibVLCSharp.Shared;
 
 namespace Vlc.DotNet.Core
@@ -31,7 +32,7 @@ namespace Vlc.DotNet.Core
     }
 
     /// <summary>
-    /// A VLC player. Its events come on a VLC thread, not on the dispatcher.
+    /// A VLC player. Its events come on the thread pool, not on the dispatcher.
     /// </summary>
     public class VlcMediaPlayer
     {
@@ -48,10 +49,20 @@ namespace Vlc.DotNet.Core
             this.libVlc = libVlc;
             this.player = player;
             Audio = new VlcAudio(player);
-            player.Playing += (s, e) => Playing?.Invoke(this, new VlcMediaPlayerPlayingEventArgs());
-            player.LengthChanged += (s, e) => LengthChanged?.Invoke(this, new VlcMediaPlayerLengthChangedEventArgs());
-            player.EndReached += (s, e) => EndReached?.Invoke(this, new VlcMediaPlayerEndReachedEventArgs());
-            player.EncounteredError += (s, e) => EncounteredError?.Invoke(this, new VlcMediaPlayerEncounteredErrorEventArgs());
+            player.Playing += (s, e) => raise(Playing, new VlcMediaPlayerPlayingEventArgs());
+            player.LengthChanged += (s, e) => raise(LengthChanged, new VlcMediaPlayerLengthChangedEventArgs());
+            player.EndReached += (s, e) => raise(EndReached, new VlcMediaPlayerEndReachedEventArgs());
+            player.EncounteredError += (s, e) => raise(EncounteredError, new VlcMediaPlayerEncounteredErrorEventArgs());
+        }
+
+        /// <summary>
+        /// LibVLC must not be called back from its own event thread, so the handlers, which do
+        /// call the player, run on the thread pool.
+        /// </summary>
+        private void raise<T>(EventHandler<T> handler, T args) where T : EventArgs
+        {
+            if (handler != null)
+                ThreadPool.QueueUserWorkItem(state => handler(this, args));
         }
 
         public VlcAudio Audio { get; private set; }
