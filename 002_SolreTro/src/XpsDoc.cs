@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,13 +11,14 @@ using System.Windows.Xps.Packaging;
 namespace SolreTro
 {
     /// <summary>
-    /// An XPS slide deck. Its pages are rendered by WPF, so LoadThumbnailsAsync must be called on
-    /// the UI thread; the cached PNG files are then read like those of PdfDoc.
+    /// An XPS slide deck. Only the rendering of its pages differs from PdfDoc: WPF renders them,
+    /// so LoadThumbnailsAsync runs on the UI thread. The cached PNG files of the pages are then
+    /// read, shown and freed by the members it shares with PdfDoc.
     /// </summary>
-    public class XpsDoc : MultiPageFoil
+    public class XpsDoc : PdfDoc
     {
-        public XpsDoc(string Path) : base(Path, 2) { }
-        public XpsDoc(string Path, string Bezeichnung, bool Markiert) : base(Path, Bezeichnung, Markiert, 2) { }
+        public XpsDoc(string Path) : base(Path) { }
+        public XpsDoc(string Path, string Bezeichnung, bool Markiert) : base(Path, Bezeichnung, Markiert) { }
 
         public override async Task LoadThumbnailsAsync(bool overwrite)
         {
@@ -96,108 +96,6 @@ namespace SolreTro
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
             using (FileStream fs = new FileStream(pngPath, FileMode.Create))
                 encoder.Save(fs);
-        }
-
-        public override async Task LoadContentAsync(bool overwrite)
-        {
-            if (this.GetFoilImg(seite) == null || overwrite)
-            {
-                var pagesToLoad = new List<int>() { this.seite };
-                await pagesAsImgsToArray(pagesToLoad);
-            }
-            roomUp();
-        }
-
-        /// <summary>
-        /// Reads the cached PNG files of the pages; that needs no rendering, so it runs off the UI
-        /// thread.
-        /// </summary>
-        private async Task pagesAsImgsToArray(List<int> pageNumbers)
-        {
-            if (pageNumbers.Count > 0)
-            {
-                if (foilThumbnails == null)
-                    await LoadThumbnailsAsync(true);
-                if (foilThumbnails != null)
-                {
-                    await Task.Run(() =>
-                    {
-                        try
-                        {
-                            for (int i = 0; i < pageNumbers.Count; i++)
-                            {
-                                var fullImg = new BitmapImage();
-                                fullImg.BeginInit();
-                                fullImg.CacheOption = BitmapCacheOption.OnLoad;
-                                fullImg.UriSource = new Uri(this.CachePfad + @"\" + pageNumbers[i] + ".png");
-                                fullImg.EndInit();
-                                fullImg.Freeze();
-                                foilImgs[pageNumbers[i]] = fullImg;
-                            }
-                            this.Fehlertext = "";
-                        }
-                        catch (Exception ex)
-                        {
-                            this.Fehlertext = ex.Message;
-                        }
-                    });
-                }
-            }
-        }
-
-        public override async Task LoadPagesAroundAsync(bool overwrite, int additionalPageNumber)
-        {
-            var pagesToLoad = this.getPageNumbersToLoad(overwrite, additionalPageNumber);
-            await pagesAsImgsToArray(pagesToLoad);
-            roomUp();
-        }
-
-        public override async Task<bool> PrepareNextAvImg()
-        {
-            if (avSeite + 1 < Seitenanzahl)
-            {
-                avSeite++;
-                if (this.GetFoilImg(avSeite) == null)
-                    await pagesAsImgsToArray(new List<int>() { avSeite });
-                roomUp();
-            }
-            return avSeite == Seitenanzahl - 1;
-        }
-
-        public override void SetNextAvImg(int page)
-        {
-            if (page < Seitenanzahl)
-                avSeite = page - 1;
-        }
-
-        protected override async Task refresh()
-        {
-            HelperMethods.TryDeleteDirectory(this.OldCachePfad);
-            foilImgs = null;
-            foilThumbnails = null;
-            await this.LoadThumbnailsAsync(true);
-            if (seite >= Seitenanzahl)
-                seite = 0;
-            this.ResetAvSeite();
-        }
-
-        public override void DestroyContent()
-        {
-            if (foilImgs != null)
-                for (int i = 0; i < foilImgs.Length; i++)
-                    foilImgs[i] = null;
-        }
-
-        public sealed override void Dispose()
-        {
-            if (!isDisposed)
-            {
-                foilThumbnails = null;
-                foilImgs = null;
-                clearFileInfo();
-                GC.SuppressFinalize(this);
-                isDisposed = true;
-            }
         }
     }
 }
