@@ -27,6 +27,7 @@ namespace SolreTro
         private FileInfo finfo;
         private readonly int objectId;
         private string fehlertext = "";
+        private string cachePfad;
         private string oldCachePfad = "";
 
         /// <summary>
@@ -95,14 +96,7 @@ namespace SolreTro
         /// </summary>
         public string CachePfad
         {
-            get
-            {
-                using (MD5 md5 = MD5.Create())
-                {
-                    byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(finfo.FullName.ToLowerInvariant() + "|" + finfo.LastWriteTimeUtc.Ticks));
-                    return Einstellungen.CachePath + "\\" + BitConverter.ToString(hash).Replace("-", "");
-                }
-            }
+            get { return cachePfad; }
         }
 
         /// <summary>
@@ -115,9 +109,17 @@ namespace SolreTro
 
         #endregion
 
+        /// <summary>
+        /// Reads the file's data again; CachePfad follows it.
+        /// </summary>
         protected void updateFileInfo()
         {
             finfo = new FileInfo(path);
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(finfo.FullName.ToLowerInvariant() + "|" + finfo.LastWriteTimeUtc.Ticks));
+                cachePfad = Einstellungen.CachePath + "\\" + BitConverter.ToString(hash).Replace("-", "");
+            }
         }
 
         protected void clearFileInfo()

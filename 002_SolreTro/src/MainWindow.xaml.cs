@@ -129,16 +129,7 @@ namespace SolreTro
             }
             avTimer.Stop();
             if (settingsLoaded)
-            {
-                try
-                {
-                    Ablauf.Save(Einstellungen.LastSessionAblPath, ablImportItems(ablauf));
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("Der Ablauf konnte nicht gespeichert werden: " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
-                }
-            }
+                saveAblauf(Einstellungen.LastSessionAblPath);
             mvPlayer.CloseMovie(true, false);
             foreach (ElementBasic elem in ablauf)
                 elem.Dispose();
@@ -609,10 +600,12 @@ namespace SolreTro
 
         #region Ablauf-Dateien und Export
 
-        private static List<ablImportItem> ablImportItems(IEnumerable<ElementBasic> elements)
+        /// <summary>
+        /// The entry of a compilation file for the element, with the given path to its file.
+        /// </summary>
+        private static ablImportItem importItem(ElementBasic elem, string path)
         {
-            return elements.Select(elem => new ablImportItem(elem.Bezeichnung, elem.Markiert,
-                elem is Bild ? ((Bild)elem).VirtualRotation : 0, elem.Pfad)).ToList();
+            return new ablImportItem(elem.Bezeichnung, elem.Markiert, elem is Bild ? ((Bild)elem).VirtualRotation : 0, path);
         }
 
         private async void AblaufOeffnen_Click(object sender, RoutedEventArgs e)
@@ -676,15 +669,18 @@ namespace SolreTro
             var dlg = new Microsoft.Win32.SaveFileDialog();
             dlg.Filter = "SolreTro-Ablauf (*.mma)|*.mma";
             if (dlg.ShowDialog(this) == true)
+                saveAblauf(dlg.FileName);
+        }
+
+        private void saveAblauf(string path)
+        {
+            try
             {
-                try
-                {
-                    Ablauf.Save(dlg.FileName, ablImportItems(ablauf));
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("Der Ablauf konnte nicht gespeichert werden: " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
-                }
+                Ablauf.Save(path, ablauf.Select(elem => importItem(elem, elem.Pfad)));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Der Ablauf konnte nicht gespeichert werden: " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -732,7 +728,7 @@ namespace SolreTro
                     string cr2 = System.IO.Path.ChangeExtension(elem.Pfad, ".CR2");
                     if (Einstellungen.Cr2Merging && elem is Bild && File.Exists(cr2))
                         await Task.Run(() => File.Copy(cr2, System.IO.Path.ChangeExtension(target, ".CR2"), true));
-                    exported.Add(new ablImportItem(elem.Bezeichnung, elem.Markiert, elem is Bild ? ((Bild)elem).VirtualRotation : 0, name));
+                    exported.Add(importItem(elem, name));
                 }
                 catch (Exception ex)
                 {
