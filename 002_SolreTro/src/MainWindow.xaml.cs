@@ -65,9 +65,7 @@ namespace SolreTro
             Einstellungen.CheckWMPFallback(false);
 
             Bildschirme.GetScreens(false);
-            renderer = new RenderWindow(PlaceRenderer, Renderer_PreviewKeyDown, Einstellungen.CrossFadeTime, Einstellungen.RendererBackground);
-            renderer.Show();
-            PlaceRenderer(false);
+            openRenderer();
 
             cmbFadeTime.SelectedIndex = Einstellungen.CrossFadeIndex;
             tbAvInterval.Text = Einstellungen.AvInterval.ToString();
@@ -85,6 +83,19 @@ namespace SolreTro
 
             if (Einstellungen.StartWithLastCompilation && File.Exists(Einstellungen.LastSessionAblPath))
                 await openAblauf(Einstellungen.LastSessionAblPath);
+        }
+
+        /// <summary>
+        /// Creates, shows and places the render window when there is none yet or the user has
+        /// closed it.
+        /// </summary>
+        private void openRenderer()
+        {
+            if (renderer != null && !renderer.IsClosed)
+                return;
+            renderer = new RenderWindow(PlaceRenderer, Renderer_PreviewKeyDown, Einstellungen.CrossFadeTime, Einstellungen.RendererBackground);
+            renderer.Show();
+            PlaceRenderer(false);
         }
 
         /// <summary>
@@ -129,7 +140,10 @@ namespace SolreTro
             }
             avTimer.Stop();
             if (settingsLoaded)
+            {
                 saveAblauf(Einstellungen.LastSessionAblPath);
+                Einstellungen.Save();
+            }
             mvPlayer.CloseMovie(true, false);
             foreach (ElementBasic elem in ablauf)
                 elem.Dispose();
@@ -249,6 +263,7 @@ namespace SolreTro
                 toDestroy.Add(shownElem);
             toDestroy.Remove(elem);
             shownElem = elem;
+            openRenderer();
 
             if (elem == null || mvPlayer.MovieObjectId != elem.ObjectId)
                 closeMovie();
@@ -302,6 +317,7 @@ namespace SolreTro
         /// </summary>
         private async Task showPage(MultiPageFoil deck)
         {
+            openRenderer();
             renderer.Render(deck, false);
             if (gridView.Visibility == Visibility.Visible)
                 gridView.UpdateActivePage(deck.Seite);
@@ -411,13 +427,17 @@ namespace SolreTro
 
         private void Schwarz_Click(object sender, RoutedEventArgs e)
         {
+            openRenderer();
             renderer.Render(null, false);
+            mvPlayer.UpdatePlayPauseIcon();
         }
 
         private void Logo_Click(object sender, RoutedEventArgs e)
         {
+            openRenderer();
             if (Einstellungen.Logo != null)
                 renderer.Render(Einstellungen.Logo, false);
+            mvPlayer.UpdatePlayPauseIcon();
         }
 
         private void Raster_Click(object sender, RoutedEventArgs e)
@@ -724,9 +744,10 @@ namespace SolreTro
                 {
                     string target = ofd.SelectedPath + "\\" + name;
                     await Task.Run(() => File.Copy(elem.Pfad, target, true));
-                    // A camera RAW file beside a picture goes along under the exported name.
+                    // A camera RAW file beside a picture goes along under the exported name, except
+                    // with a relative compilation, where the dialog switches the option off.
                     string cr2 = System.IO.Path.ChangeExtension(elem.Pfad, ".CR2");
-                    if (Einstellungen.Cr2Merging && elem is Bild && File.Exists(cr2))
+                    if (Einstellungen.Cr2Merging && !Einstellungen.ExportRelAbl && elem is Bild && File.Exists(cr2))
                         await Task.Run(() => File.Copy(cr2, System.IO.Path.ChangeExtension(target, ".CR2"), true));
                     exported.Add(importItem(elem, name));
                 }
@@ -792,14 +813,15 @@ namespace SolreTro
         }
 
         /// <summary>
-        /// A deck goes on page by page, a movie waits until it has played once, anything else
-        /// goes on to the next element.
+        /// A deck goes on page by page, a movie waits until it has played once (or could not be
+        /// opened), anything else goes on to the next element.
         /// </summary>
         private async void AvTimer_Tick(object sender, EventArgs e)
         {
             if (avTickRunning)
                 return;
             avTickRunning = true;
+            openRenderer();
             MultiPageFoil deck = shownElem as MultiPageFoil;
             if (deck != null)
             {
@@ -810,7 +832,7 @@ namespace SolreTro
                 else
                     await avNext();
             }
-            else if (!(shownElem is Movie) || mvPlayer.OneCyclePassed)
+            else if (!(shownElem is Movie) || shownElem.Fehlertext != "" || mvPlayer.OneCyclePassed)
                 await avNext();
             avTickRunning = false;
         }

@@ -127,6 +127,9 @@ namespace SolreTro
                         // The stored position is cleared here because LengthChanged seeks to it
                         // when the reloaded media reports its length.
                         position = TimeSpan.FromMilliseconds(0);
+                        // As after the stop button, LengthChanged of the reloaded media keeps the
+                        // sound as it is.
+                        vlcSkipMuteOnLengthChanged = true;
                         VLCPlayer.MediaPlayer.Play(Finfo);
                         vlcReloadBeforePlaying = false;
                     }
@@ -359,8 +362,8 @@ namespace SolreTro
         }
         /// <summary>
         /// Only one load runs at a time; other callers, and calls when already opened without
-        /// overwrite, wait until isOpened is true. The loops never end if opening fails, because
-        /// failure handlers only set the error text.
+        /// overwrite, wait until isOpened is true, or until opening has failed and the failure
+        /// handlers have set Fehlertext.
         /// </summary>
         public override async Task LoadContentAsync(bool overwrite)
         {
@@ -379,7 +382,7 @@ namespace SolreTro
                     vlcPauseAfterPlaying = true;
                     vlcFrameReloadRecommended = true;
                     VLCPlayer.MediaPlayer.Play(Finfo);
-                    while (!isOpened)
+                    while (!isOpened && Fehlertext == "")
                     {
                         await Task.Delay(50);
                     }
@@ -387,7 +390,7 @@ namespace SolreTro
                 else
                 {
                     mPlayer.Open(new Uri(Pfad));
-                    while (!isOpened)
+                    while (!isOpened && Fehlertext == "")
                     {
                         await Task.Delay(50);
                     }
@@ -396,7 +399,7 @@ namespace SolreTro
             }
             else
             {
-                while (!isOpened)
+                while (!isOpened && Fehlertext == "")
                 {
                     await Task.Delay(50);
                 }
