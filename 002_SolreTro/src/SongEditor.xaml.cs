@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
@@ -13,6 +14,15 @@ namespace SolreTro
             InitializeComponent();
             songElements = new ObservableCollection<SongElement>();
             DataContext = songElements;
+        }
+
+        /// <summary>
+        /// The context menu of the list appends an empty element of the type in the entry's Tag.
+        /// </summary>
+        private void AddSongElement_Click(object sender, RoutedEventArgs e)
+        {
+            string type = (string)((MenuItem)sender).Tag;
+            songElements.Add(new SongElement((SongElement.SongElementType)Enum.Parse(typeof(SongElement.SongElementType), type)));
         }
 
         /// <summary>
