@@ -116,27 +116,12 @@ namespace SolreTro
         }
 
         /// <summary>
-        /// Copies the file into the freezer folder, named like the other freezer copies, and
-        /// returns the loaded copy; any failure yields null.
+        /// Copies the file into the freezer folder and returns the loaded copy; any failure yields
+        /// null.
         /// </summary>
-        public override async Task<ElementBasic> SaveAsFreezer(int frzIndex)
+        public override Task<ElementBasic> SaveAsFreezer(int frzIndex)
         {
-            try
-            {
-                string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + Finfo.Extension;
-
-                using (Stream source = File.Open(path, FileMode.Open))
-                using (Stream destination = File.Create(destPath))
-                    await source.CopyToAsync(destination);
-
-                Bild frz = new Bild(destPath, true);
-                await frz.LoadContentAsync(true);
-                return frz;
-            }
-            catch
-            {
-                return null;
-            }
+            return copyToFreezer(path, Path.GetExtension(path), frzIndex);
         }
 
         public override void Dispose()

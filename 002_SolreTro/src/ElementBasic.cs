@@ -137,6 +137,31 @@ namespace SolreTro
             await refresh();
         }
 
+        /// <summary>
+        /// Copies the picture file into the freezer folder and returns the loaded copy; any
+        /// failure yields null. The name is the time as HHmmss followed by the index, so two saves
+        /// in the same second with the same index overwrite each other.
+        /// </summary>
+        protected static async Task<ElementBasic> copyToFreezer(string sourcePath, string extension, int frzIndex)
+        {
+            try
+            {
+                string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + extension;
+
+                using (Stream source = File.Open(sourcePath, FileMode.Open))
+                using (Stream destination = File.Create(destPath))
+                    await source.CopyToAsync(destination);
+
+                Bild frz = new Bild(destPath, true);
+                await frz.LoadContentAsync(true);
+                return frz;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
         public abstract Task LoadContentAsync(bool overwrite);
         public abstract void DestroyContent();
         protected abstract Task refresh();

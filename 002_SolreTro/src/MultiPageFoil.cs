@@ -168,26 +168,25 @@ namespace SolreTro
         /// Copies the cached PNG of the current page to the freezer folder and loads it as a still
         /// image; any failure yields null.
         /// </summary>
-        public override async Task<ElementBasic> SaveAsFreezer(int frzIndex)
+        public override Task<ElementBasic> SaveAsFreezer(int frzIndex)
         {
-            try
-            {
-                // Name is the time as HHmmss followed by the index, so two saves in the same
-                // second with the same index overwrite each other.
-                string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + ".png";
+            return copyToFreezer(CachePfad + @"\" + seite + ".png", ".png", frzIndex);
+        }
 
-                using (Stream source = File.Open(CachePfad + @"\" + seite + ".png", FileMode.Open))
-                using (Stream destination = File.Create(destPath))
-                    await source.CopyToAsync(destination);
-
-                Bild frz = new Bild(destPath, true);
-                await frz.LoadContentAsync(true);
-                return frz;
-            }
-            catch
-            {
-                return null;
-            }
+        /// <summary>
+        /// The thumbnail of a cached page PNG, decoded at the preview height and frozen so that it
+        /// can be made on a worker thread.
+        /// </summary>
+        protected static BitmapImage loadThumbnail(string pngPath)
+        {
+            var vorschau = new BitmapImage();
+            vorschau.BeginInit();
+            vorschau.CacheOption = BitmapCacheOption.OnLoad;
+            vorschau.DecodePixelHeight = Einstellungen.PreviewDecodeHeight;
+            vorschau.UriSource = new Uri(pngPath);
+            vorschau.EndInit();
+            vorschau.Freeze();
+            return vorschau;
         }
 
         /// <summary>

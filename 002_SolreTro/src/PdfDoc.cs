@@ -52,14 +52,7 @@ namespace SolreTro
                                     }
                                 }
 
-                                var vorschau = new BitmapImage();
-                                vorschau.BeginInit();
-                                vorschau.CacheOption = BitmapCacheOption.OnLoad;
-                                vorschau.DecodePixelHeight = Einstellungen.PreviewDecodeHeight;
-                                vorschau.UriSource = new Uri(this.CachePfad + @"\" + i.ToString() + ".png");
-                                vorschau.EndInit();
-                                vorschau.Freeze();
-                                foilThumbnails[i] = vorschau;
+                                foilThumbnails[i] = loadThumbnail(this.CachePfad + @"\" + i.ToString() + ".png");
                                 // Progress stays at most 99 during the loop; 100 is set only after
                                 // the work ends, e.g. page 3 of 10 gives 30.
                                 this.thumbnailLProgress = HelperMethods.NumberClipping((Convert.ToInt32((Convert.ToDouble(i) / Convert.ToDouble(this.Seitenanzahl)) * 100)), 99);

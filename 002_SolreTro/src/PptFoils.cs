@@ -99,14 +99,7 @@ namespace SolreTro
                                 slide.Export(this.CachePfad + @"\" + vorschauIndex.ToString() + ".png", "PNG", imgWidth, imgHeight);
                             }
 
-                            var vorschau = new BitmapImage();
-                            vorschau.BeginInit();
-                            vorschau.CacheOption = BitmapCacheOption.OnLoad;
-                            vorschau.DecodePixelHeight = Einstellungen.PreviewDecodeHeight;
-                            vorschau.UriSource = new Uri(this.CachePfad + @"\" + vorschauIndex.ToString() + ".png");
-                            vorschau.EndInit();
-                            vorschau.Freeze();
-                            foilThumbnails[vorschauIndex] = vorschau;
+                            foilThumbnails[vorschauIndex] = loadThumbnail(this.CachePfad + @"\" + vorschauIndex.ToString() + ".png");
                             this.thumbnailLProgress = HelperMethods.NumberClipping((Convert.ToInt32((Convert.ToDouble(i) / Convert.ToDouble(this.Seitenanzahl)) * 100)), 99);
                             vorschauIndex++;
                         }

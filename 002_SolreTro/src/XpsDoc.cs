@@ -47,14 +47,7 @@ namespace SolreTro
                             else
                                 renderPageToPng(paginator.GetPage(i), Bildschirme.ImgDecodeHeight, pngPath);
 
-                            var vorschau = new BitmapImage();
-                            vorschau.BeginInit();
-                            vorschau.CacheOption = BitmapCacheOption.OnLoad;
-                            vorschau.DecodePixelHeight = Einstellungen.PreviewDecodeHeight;
-                            vorschau.UriSource = new Uri(pngPath);
-                            vorschau.EndInit();
-                            vorschau.Freeze();
-                            foilThumbnails[i] = vorschau;
+                            foilThumbnails[i] = loadThumbnail(pngPath);
                             this.thumbnailLProgress = HelperMethods.NumberClipping((Convert.ToInt32((Convert.ToDouble(i) / Convert.ToDouble(this.Seitenanzahl)) * 100)), 99);
                             // Lets the window redraw between two pages.
                             await Dispatcher.Yield(DispatcherPriority.Background);
