@@ -147,7 +147,7 @@ namespace SolreTro
             mvPlayer.CloseMovie(true, false);
             foreach (ElementBasic elem in ablauf)
                 elem.Dispose();
-            if (renderer != null)
+            if (renderer != null && !renderer.IsClosed)
                 renderer.Close();
         }
 
