@@ -32,6 +32,7 @@ namespace FormsFeatures
             // The path is copied whatever the result, so after a cancel it holds the start folder.
             // Callers should check the return value first.
             selectedPath = folderBrowserDialog.SelectedPath;
+            folderBrowserDialog.Dispose();
 
             if (result == DialogResult.OK)
             {
