@@ -810,24 +810,34 @@ namespace SolreTro
 
                 if (browse.ShowDialog() == true)
                 {
-                    // Set before the old logo is deleted so that the window cannot close during
-                    // the awaits below.
+                    // Set before the copy so that the window cannot close during the awaits below.
                     dontClose = true;
-                    if (File.Exists(logoPath))
-                        File.Delete(logoPath);
 
                     // The name gets the current time plus the source extension, e.g. "photo.png"
                     // chosen at 14:05:09 gives "logo140509.png" in the app data folder. The time
                     // suffix gives each new logo a fresh file name.
-                    logoPath = appDataPath + "\\logo" + DateTime.Now.ToString("HHmmss") + browse.FileName.Remove(0, browse.FileName.LastIndexOf('.'));
+                    string newLogoPath = appDataPath + "\\logo" + DateTime.Now.ToString("HHmmss") + Path.GetExtension(browse.FileName);
 
-                    using (var sourceStream = File.Open(browse.FileName, FileMode.Open))
-                    using (var destinationStream = File.Create(logoPath))
-                        await sourceStream.CopyToAsync(destinationStream);
+                    try
+                    {
+                        // The source is only read, so a read-only file can be chosen too.
+                        using (var sourceStream = File.OpenRead(browse.FileName))
+                        using (var destinationStream = File.Create(newLogoPath))
+                            await sourceStream.CopyToAsync(destinationStream);
 
-                    logo = new Bild(logoPath, true);
-                    await logo.LoadContentAsync(true);
-                    imgLogoPreview.Source = logo.BmpImg;
+                        // The old logo is deleted only once the new one has been copied.
+                        if (logoPath != newLogoPath && File.Exists(logoPath))
+                            File.Delete(logoPath);
+                        logoPath = newLogoPath;
+
+                        logo = new Bild(logoPath, true);
+                        await logo.LoadContentAsync(true);
+                        imgLogoPreview.Source = logo.BmpImg;
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Windows.MessageBox.Show("Das Logo konnte nicht übernommen werden: " + ex.Message, "Fehler", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                    }
                     dontClose = false;
                 }
             }

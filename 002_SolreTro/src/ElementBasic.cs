@@ -148,7 +148,7 @@ namespace SolreTro
             {
                 string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + extension;
 
-                using (Stream source = File.Open(sourcePath, FileMode.Open))
+                using (Stream source = File.OpenRead(sourcePath))
                 using (Stream destination = File.Create(destPath))
                     await source.CopyToAsync(destination);
 

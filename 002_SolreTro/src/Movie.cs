@@ -27,6 +27,10 @@ namespace SolreTro
         bool vlcSkipMuteOnLengthChanged = false;
         bool vlcFrameReloadRecommended = false;
         /// <summary>
+        /// The last VLC stop queued by Stop; a load and Dispose wait for it.
+        /// </summary>
+        Task vlcStopping = Task.CompletedTask;
+        /// <summary>
         /// Position and sound are snapshots taken in DestroyContent and reapplied when the media
         /// opens again, so playback resumes where it stopped after unload and reload.
         /// </summary>
@@ -167,7 +171,7 @@ namespace SolreTro
             {
                 // VLC's Stop runs on a pool thread, so it returns before playback has actually
                 // stopped.
-                ThreadPool.QueueUserWorkItem((stateInfo) =>
+                vlcStopping = Task.Run(() =>
                     {
                         VLCPlayer.MediaPlayer.Stop();
                     });
@@ -350,6 +354,7 @@ namespace SolreTro
                 mPlayer = null;
                 if (vlcSrcProvider != null)
                 {
+                    vlcStopping.Wait();
                     vlcSrcProvider.MediaPlayer.Stop();
                     vlcSrcProvider.Dispose();
                 }
@@ -377,6 +382,8 @@ namespace SolreTro
                 isOpening = true;
                 if (UsesVLC)
                 {
+                    // A stop queued by DestroyContent must not end this new playback.
+                    await vlcStopping;
                     // Both flags are set before Play because the Playing event may fire as soon as
                     // playback starts.
                     vlcPauseAfterPlaying = true;

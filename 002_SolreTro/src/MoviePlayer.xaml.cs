@@ -519,13 +519,14 @@ namespace SolreTro
                 {
                     slSeek.Value = pos.TotalSeconds / TotalTime.TotalSeconds;
                 }
+                // Minutes go on past 59, e.g. 75:30 for one hour, 15 minutes and 30 seconds.
                 if (showRemainingTime)
                 {
-                    tbTime.Text = "-" + (TotalTime - pos).ToString(@"mm\:ss");
+                    tbTime.Text = "-" + ((int)(TotalTime - pos).TotalMinutes).ToString("00") + (TotalTime - pos).ToString(@"\:ss");
                 }
                 else
                 {
-                    tbTime.Text = " " + pos.ToString(@"mm\:ss");
+                    tbTime.Text = " " + ((int)pos.TotalMinutes).ToString("00") + pos.ToString(@"\:ss");
                 }
             }
             else
@@ -549,9 +550,15 @@ namespace SolreTro
                 if (currPlaying.UsesVLC)
                 {
                     // VLC takes a 0 to 1 fraction; the 100 ms delay limits how often it seeks
-                    // during a drag.
-                    currPlaying.VLCPlayer.MediaPlayer.Position = Convert.ToSingle(slSeek.Value);
-                    await Task.Delay(100);
+                    // during a drag. Values that come during the delay are dropped above, so the
+                    // seek repeats until it has reached the slider's last value.
+                    float target;
+                    do
+                    {
+                        target = Convert.ToSingle(slSeek.Value);
+                        currPlaying.VLCPlayer.MediaPlayer.Position = target;
+                        await Task.Delay(100);
+                    } while (target != Convert.ToSingle(slSeek.Value));
                 }
                 else
                 {

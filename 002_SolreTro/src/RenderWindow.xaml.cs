@@ -416,6 +416,8 @@ namespace SolreTro{
         /// <summary>
         /// Movies use one of two surfaces on a layer. VLC output is bound to movieImg through the
         /// player's VideoSource. A MediaPlayer instead feeds the VideoDrawing inside movieView.
+        /// Where a movie replaces the visible one in place, the other surface of that layer is
+        /// released and hidden, so a movie of the other engine cannot cover it.
         /// </summary>
         private void renderMovie(Movie mv)
         {
@@ -474,14 +476,16 @@ namespace SolreTro{
                     {
                         if (rtbViewBox2.Visibility == System.Windows.Visibility.Visible)
                             rtbViewBox2.Visibility = System.Windows.Visibility.Collapsed;
-                        if (movieView2.Visibility == System.Windows.Visibility.Collapsed && !mv.UsesVLC)
-                            movieView2.Visibility = System.Windows.Visibility.Visible;
-                        if (movieImg2.Visibility == System.Windows.Visibility.Collapsed && mv.UsesVLC)
-                            movieImg2.Visibility = System.Windows.Visibility.Visible;
+                        movieView2.Visibility = mv.UsesVLC ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                        movieImg2.Visibility = mv.UsesVLC ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                         if (mv.UsesVLC)
+                        {
+                            aVideoDrawing2.Player = null;
                             movieImg2.SetBinding(Image.SourceProperty, new Binding("VideoSource") { Source = mv.VLCPlayer });
+                        }
                         else
                         {
+                            BindingOperations.ClearBinding(movieImg2, Image.SourceProperty);
                             MediaPlayer mp = mv.MPlayer;
                             rectVideo2.Height = mp.NaturalVideoHeight;
                             rectVideo2.Width = mp.NaturalVideoWidth;
@@ -497,14 +501,16 @@ namespace SolreTro{
                     {
                         if (rtbViewBox1.Visibility == System.Windows.Visibility.Visible)
                             rtbViewBox1.Visibility = System.Windows.Visibility.Collapsed;
-                        if (movieView1.Visibility == System.Windows.Visibility.Collapsed && !mv.UsesVLC)
-                            movieView1.Visibility = System.Windows.Visibility.Visible;
-                        if (movieImg1.Visibility == System.Windows.Visibility.Collapsed && mv.UsesVLC)
-                            movieImg1.Visibility = System.Windows.Visibility.Visible;
+                        movieView1.Visibility = mv.UsesVLC ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                        movieImg1.Visibility = mv.UsesVLC ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                         if (mv.UsesVLC)
+                        {
+                            aVideoDrawing1.Player = null;
                             movieImg1.SetBinding(Image.SourceProperty, new Binding("VideoSource") { Source = mv.VLCPlayer });
+                        }
                         else
                         {
+                            BindingOperations.ClearBinding(movieImg1, Image.SourceProperty);
                             MediaPlayer mp = mv.MPlayer;
                             rectVideo1.Height = mp.NaturalVideoHeight;
                             rectVideo1.Width = mp.NaturalVideoWidth;
@@ -522,14 +528,16 @@ namespace SolreTro{
                 {
                     if (rtbViewBox2.Visibility == System.Windows.Visibility.Visible)
                         rtbViewBox2.Visibility = System.Windows.Visibility.Collapsed;
-                    if (movieView2.Visibility == System.Windows.Visibility.Collapsed && !mv.UsesVLC)
-                        movieView2.Visibility = System.Windows.Visibility.Visible;
-                    if (movieImg2.Visibility == System.Windows.Visibility.Collapsed && mv.UsesVLC)
-                        movieImg2.Visibility = System.Windows.Visibility.Visible;
+                    movieView2.Visibility = mv.UsesVLC ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                    movieImg2.Visibility = mv.UsesVLC ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                     if (mv.UsesVLC)
+                    {
+                        aVideoDrawing2.Player = null;
                         movieImg2.SetBinding(Image.SourceProperty, new Binding("VideoSource") { Source = mv.VLCPlayer });
+                    }
                     else
                     {
+                        BindingOperations.ClearBinding(movieImg2, Image.SourceProperty);
                         MediaPlayer mp = mv.MPlayer;
                         rectVideo2.Height = mp.NaturalVideoHeight;
                         rectVideo2.Width = mp.NaturalVideoWidth;
@@ -543,14 +551,16 @@ namespace SolreTro{
                 {
                     if (rtbViewBox1.Visibility == System.Windows.Visibility.Visible)
                         rtbViewBox1.Visibility = System.Windows.Visibility.Collapsed;
-                    if (movieView1.Visibility == System.Windows.Visibility.Collapsed && !mv.UsesVLC)
-                        movieView1.Visibility = System.Windows.Visibility.Visible;
-                    if (movieImg1.Visibility == System.Windows.Visibility.Collapsed && mv.UsesVLC)
-                        movieImg1.Visibility = System.Windows.Visibility.Visible;
+                    movieView1.Visibility = mv.UsesVLC ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                    movieImg1.Visibility = mv.UsesVLC ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                     if (mv.UsesVLC)
+                    {
+                        aVideoDrawing1.Player = null;
                         movieImg1.SetBinding(Image.SourceProperty, new Binding("VideoSource") { Source = mv.VLCPlayer });
+                    }
                     else
                     {
+                        BindingOperations.ClearBinding(movieImg1, Image.SourceProperty);
                         MediaPlayer mp = mv.MPlayer;
                         rectVideo1.Height = mp.NaturalVideoHeight;
                         rectVideo1.Width = mp.NaturalVideoWidth;

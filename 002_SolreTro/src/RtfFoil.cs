@@ -175,9 +175,11 @@ namespace SolreTro
                 string plainText = new TextRange(foilDocument.ContentStart, foilDocument.ContentEnd).Text;
 
                 // The old file is moved aside first and deleted only after doc.Save succeeds, so a
-                // failed save leaves the previous content in the backup file.
+                // failed save leaves the previous content in the backup file. A backup left by
+                // such a save gives way to the current file.
                 if (File.Exists(path))
                 {//baue sichere Struktur auf
+                    File.Delete(secureFileName);
                     File.Move(path, secureFileName);
                 }
 
@@ -306,7 +308,7 @@ namespace SolreTro
                 // e.g. 14:05:09 with index 3 gives "1405093.mmf". File.Create overwrites an
                 // existing file of that name.
                 string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + Finfo.Extension;
-                using (var source = File.Open(path, FileMode.Open))
+                using (var source = File.OpenRead(path))
                 {
                     using (var destination = File.Create(destPath))
                     {

@@ -154,10 +154,13 @@ namespace SolreTro
             {
                 searchRunning = true;
 
+                // A new index, or none after a timeout, may be set while the loop runs; the loop
+                // keeps the index it started with.
+                string[] filePaths = searchFilePaths;
                 await System.Threading.Tasks.Task.Run(() =>
                 {
                     int i = 0;
-                    while (i < searchFilePaths.Length)
+                    while (i < filePaths.Length)
                     {
                         if (newSearchPatternArrived)
                         {
@@ -176,7 +179,7 @@ namespace SolreTro
                         {              
                             // Keeps the part after the last backslash, e.g. "D:\Media\clip.mp4"
                             // gives "clip.mp4".
-                            string fname = searchFilePaths[i].Remove(0, searchFilePaths[i].LastIndexOf('\\') + 1);
+                            string fname = filePaths[i].Remove(0, filePaths[i].LastIndexOf('\\') + 1);
                             if (fname.LastIndexOf('.') >= 0) //ohne Extension sich auch ignorieren, weil nur bei korrekten Files interessant
                             {
                                 // The extension keeps its dot, e.g. ".mp4", and is looked up
@@ -189,7 +192,7 @@ namespace SolreTro
                                     // background add never touch the collection at the same time.
                                     lock(collectionLockObject)
                                     {                                        
-                                        searchResults.Add(new FastSearchResult(searchFilePaths[i]));
+                                        searchResults.Add(new FastSearchResult(filePaths[i]));
                                     }
                                 }
                             }
@@ -208,6 +211,10 @@ namespace SolreTro
                 });
 
                 searchRunning = false;
+                // A pattern typed as the loop ended at 50 matches or at the end of the index gets
+                // its own loop.
+                if (newSearchPatternArrived && waitingSearchPattern != "")
+                    searchProcess(waitingSearchPattern);
             }
         }
 

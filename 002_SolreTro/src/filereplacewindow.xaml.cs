@@ -139,19 +139,28 @@ namespace SolreTro
                 }
                 else
                 {
-                    if (!testItem.Path.Contains(first))
+                    // A path lies in the root only when the root is followed by a backslash, so
+                    // "C:\Fotos2\a.jpg" does not lie in "C:\Fotos".
+                    if (!testItem.Path.StartsWith(first + "\\"))
                     {
                         for (int k = 0; k < testItem.Path.Length; ++k)
                         {
-                            if (first[k] != testItem.Path[k])
+                            if (k == first.Length || first[k] != testItem.Path[k])
                             {
-                                // The root ends at the last folder boundary before the difference.
-                                first = first.Remove(first.LastIndexOf('\\', k - 1));
+                                // The root ends at the last folder boundary before the difference;
+                                // paths on different drives share none.
+                                first = k == 0 ? "" : first.Remove(first.LastIndexOf('\\', k - 1));
                                 break;
                             }
                         }
                     }
                 }
+            }
+
+            if (first == "")
+            {
+                MessageBox.Show("Die gewählten Elemente haben kein gemeinsames Stammverzeichnis. Wählen Sie nur Elemente vom selben Laufwerk aus.", "Hinweis", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
             }
 
             // A trailing backslash is dropped so that the new folder joins without a double
