@@ -4,7 +4,6 @@ using System.Windows.Media;
 using Vlc.DotNet.Wpf;
 using Vlc.DotNet.Core;
 using System.IO;
-using System.Threading;
 
 namespace SolreTro
 {
