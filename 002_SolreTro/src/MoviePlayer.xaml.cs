@@ -491,14 +491,14 @@ namespace SolreTro
                 {
                     if (currPlaying.UsesVLC)
                     {
-                        if (isSeeking || currPlaying.VLCPlayer.MediaPlayer.IsPlaying())
+                        if (isSeeking || currPlaying.VLCPlayer.MediaPlayer.IsPlaying() || currPlaying.VLCPlayer.MediaPlayer.State == MediaStates.Paused)
                         {
                             updateZL(TimeSpan.FromMilliseconds(currPlaying.VLCPlayer.MediaPlayer.Time));
                         }
                         else
                         {
-                            // A VLC player that is stopped and not being dragged shows 00:00
-                            // rather than a stale time.
+                            // A VLC player that is stopped, not paused and not being dragged shows
+                            // 00:00 rather than a stale time.
                             updateZL(TimeSpan.FromMilliseconds(0));
                         }
                     }

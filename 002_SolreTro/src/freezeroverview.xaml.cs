@@ -229,42 +229,49 @@ namespace SolreTro
             if (!frz[frzIndex].IsLocked)
             {
                 frz[frzIndex].IsLocked = true;                
-
-                if (!Directory.Exists(Einstellungen.FreezerPath))
-                    Directory.CreateDirectory(Einstellungen.FreezerPath);
-
-                // The old slot file is deleted before the new content is produced, so a failed
-                // save leaves the slot empty.
-                if (File.Exists(Einstellungen.FreezerPaths[frzIndex]))
-                    File.Delete(Einstellungen.FreezerPaths[frzIndex]);
-
-                //first save the file then put it in the freezer (faster breathing time button)
-                if (elem is Movie)
+                try
                 {
-                    //add a movie snapshot in the freezer slot
-                    frz[frzIndex].FrzContent = await mvSnapshot(Einstellungen.FreezerPath + "\\" + 
-                        DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + ".png", true);
+                    if (!Directory.Exists(Einstellungen.FreezerPath))
+                        Directory.CreateDirectory(Einstellungen.FreezerPath);
+
+                    // The old slot file is deleted before the new content is produced, so a failed
+                    // save leaves the slot empty.
+                    if (File.Exists(Einstellungen.FreezerPaths[frzIndex]))
+                        File.Delete(Einstellungen.FreezerPaths[frzIndex]);
+
+                    //first save the file then put it in the freezer (faster breathing time button)
+                    if (elem is Movie)
+                    {
+                        //add a movie snapshot in the freezer slot
+                        frz[frzIndex].FrzContent = await mvSnapshot(Einstellungen.FreezerPath + "\\" + 
+                            DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + ".png", true);
+                    }
+                    else
+                    {
+                        frz[frzIndex].FrzContent = await elem.SaveAsFreezer(frzIndex);
+                    }
+
+                    // Null content stores "NoValue", which fails File.Exists when the slots are loaded
+                    // next time.
+                    if (frz[frzIndex].FrzContent != null)
+                        Einstellungen.FreezerPaths[frzIndex] = frz[frzIndex].FrzContent.Pfad;
+                    else
+                        Einstellungen.FreezerPaths[frzIndex] = "NoValue";
+
+                    Einstellungen.Save();
+
+                    //then render to the freezer
+                    renderFreezerPreview(frz[frzIndex].FrzContent, frzIndex);
                 }
-                else
+                catch (Exception ex)
                 {
-                    frz[frzIndex].FrzContent = await elem.SaveAsFreezer(frzIndex);
+                    // The task is not awaited, so the failure is shown here and not lost.
+                    MessageBox.Show("Der Freezer-Platz konnte nicht gespeichert werden: " + ex.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-
-                // Null content stores "NoValue", which fails File.Exists when the slots are loaded
-                // next time.
-                if (frz[frzIndex].FrzContent != null)
-                    Einstellungen.FreezerPaths[frzIndex] = frz[frzIndex].FrzContent.Pfad;
-                else
-                    Einstellungen.FreezerPaths[frzIndex] = "NoValue";
-
-                Einstellungen.Save();
-
-                //then render to the freezer
-                renderFreezerPreview(frz[frzIndex].FrzContent, frzIndex);
-
-                // This stays locked if anything above throws, and further actions on the slot are
-                // then ignored.
-                frz[frzIndex].IsLocked = false;
+                finally
+                {
+                    frz[frzIndex].IsLocked = false;
+                }
             }
         }
 

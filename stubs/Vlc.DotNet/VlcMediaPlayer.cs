@@ -13,6 +13,11 @@ namespace Vlc.DotNet.Core
     public class VlcMediaPlayerEncounteredErrorEventArgs : EventArgs { }
 
     /// <summary>
+    /// The states of a player, in the order of LibVLC's.
+    /// </summary>
+    public enum MediaStates { NothingSpecial, Opening, Buffering, Playing, Paused, Stopped, Ended, Error }
+
+    /// <summary>
     /// The sound switch of a player.
     /// </summary>
     public class VlcAudio
@@ -125,6 +130,11 @@ namespace Vlc.DotNet.Core
         public bool IsPlaying()
         {
             return player.IsPlaying;
+        }
+
+        public MediaStates State
+        {
+            get { return (MediaStates)player.State; }
         }
 
         /// <summary>
