@@ -212,8 +212,8 @@ namespace SolreTro
 
                 searchRunning = false;
                 // A pattern typed as the loop ended at 50 matches or at the end of the index gets
-                // its own loop.
-                if (newSearchPatternArrived && waitingSearchPattern != "")
+                // its own loop; over an empty index the flag set above stays and the search ends.
+                if (filePaths.Length > 0 && newSearchPatternArrived && waitingSearchPattern != "")
                     searchProcess(waitingSearchPattern);
             }
         }
