@@ -98,24 +98,24 @@ namespace SolreTro
             RenderOptions.SetBitmapScalingMode(imgLogoPreview, BitmapScalingMode.HighQuality);
 
 
-            comboBox1.SelectedIndex = previewDecodeHIndex;
-            comboBox4.SelectedIndex = formatIndex;
-            checkBox1.IsChecked = closeSecureQuestion;
-            checkBox2.IsChecked = markerSecureQuestion;
+            cmbPreviewQuality.SelectedIndex = previewDecodeHIndex;
+            cmbPicFormat.SelectedIndex = formatIndex;
+            chkCloseSecureQuestion.IsChecked = closeSecureQuestion;
+            chkMarkerSecureQuestion.IsChecked = markerSecureQuestion;
             // rendererBackground is null until LoadSettingsFromFile has run, so the settings must
             // be loaded before this window is opened.
             colorRect.Background = rendererBackground;
-            checkBox3.IsChecked = startWithLastCompilation;
-            checkBox5.IsChecked = presenterMode;
-            checkBox6.IsChecked = !rndAllowBlurry;
+            chkStartWithLastCompilation.IsChecked = startWithLastCompilation;
+            chkPresenterMode.IsChecked = presenterMode;
+            chkNoBlurry.IsChecked = !rndAllowBlurry;
 
-            checkBox7.IsChecked = xpsLastFoilBlack;
-            checkBox8.IsChecked = pdfLastFoilBlack;
-            checkBox9.IsChecked = pptLastFoilBlack;
+            chkXpsLastFoilBlack.IsChecked = xpsLastFoilBlack;
+            chkPdfLastFoilBlack.IsChecked = pdfLastFoilBlack;
+            chkPptLastFoilBlack.IsChecked = pptLastFoilBlack;
 
-            checkBox10.IsChecked = pinFoilOverview;
-            checkBox11.IsChecked = globalPinFoilOverview;
-            checkBox12.IsChecked = foilDoubleClickEnabled;
+            chkPinFoilOverview.IsChecked = pinFoilOverview;
+            chkGlobalPinFoilOverview.IsChecked = globalPinFoilOverview;
+            chkFoilDoubleClick.IsChecked = foilDoubleClickEnabled;
 
             if (logo != null)
                 imgLogoPreview.Source = logo.BmpImg;
@@ -125,9 +125,9 @@ namespace SolreTro
             // The engine combo is set from useVLC; its SelectionChanged handler then greys or
             // lights the VLC controls.
             if (useVLC)
-                comboBox5.SelectedIndex = 1;
+                cmbVideoEngine.SelectedIndex = 1;
             else
-                comboBox5.SelectedIndex = 0;
+                cmbVideoEngine.SelectedIndex = 0;
 
             lbVlcPfad.Text = vlcPath;
         }
@@ -441,7 +441,7 @@ namespace SolreTro
         }
 
         /// <summary>
-        /// Index order 0, 1, 2 matches the 4:3, 16:9 and 16:10 items in comboBox4; anything else
+        /// Index order 0, 1, 2 matches the 4:3, 16:9 and 16:10 items in cmbPicFormat; anything else
         /// gives Undefined.
         /// </summary>
         public static PictureFormat GetPicFormat(int Index)
@@ -687,29 +687,29 @@ namespace SolreTro
             {
                 // The window writes its controls back only on close; edits made while it is open
                 // are not visible to other code until then.
-                previewDecodeHIndex = comboBox1.SelectedIndex;
+                previewDecodeHIndex = cmbPreviewQuality.SelectedIndex;
                 previewDecodeHeight = getResolution(previewDecodeHIndex);
                 // Recomputed so a changed userDefinedFadeTime takes effect when index 4 is
                 // selected.
                 crossFadeTime = getCFTime(crossFadeIndex);
-                closeSecureQuestion = Convert.ToBoolean(checkBox1.IsChecked);
-                markerSecureQuestion = Convert.ToBoolean(checkBox2.IsChecked);
-                formatIndex = comboBox4.SelectedIndex;
-                startWithLastCompilation = Convert.ToBoolean(checkBox3.IsChecked);
-                presenterMode = Convert.ToBoolean(checkBox5.IsChecked);
+                closeSecureQuestion = Convert.ToBoolean(chkCloseSecureQuestion.IsChecked);
+                markerSecureQuestion = Convert.ToBoolean(chkMarkerSecureQuestion.IsChecked);
+                formatIndex = cmbPicFormat.SelectedIndex;
+                startWithLastCompilation = Convert.ToBoolean(chkStartWithLastCompilation.IsChecked);
+                presenterMode = Convert.ToBoolean(chkPresenterMode.IsChecked);
                 // The checkbox shows the inverse of rndAllowBlurry, as set in the constructor.
-                rndAllowBlurry = Convert.ToBoolean(!checkBox6.IsChecked);
+                rndAllowBlurry = Convert.ToBoolean(!chkNoBlurry.IsChecked);
 
-                xpsLastFoilBlack = Convert.ToBoolean(checkBox7.IsChecked);
-                pdfLastFoilBlack = Convert.ToBoolean(checkBox8.IsChecked);
-                pptLastFoilBlack = Convert.ToBoolean(checkBox9.IsChecked);
+                xpsLastFoilBlack = Convert.ToBoolean(chkXpsLastFoilBlack.IsChecked);
+                pdfLastFoilBlack = Convert.ToBoolean(chkPdfLastFoilBlack.IsChecked);
+                pptLastFoilBlack = Convert.ToBoolean(chkPptLastFoilBlack.IsChecked);
 
-                pinFoilOverview = Convert.ToBoolean(checkBox10.IsChecked);
-                globalPinFoilOverview = Convert.ToBoolean(checkBox11.IsChecked);
-                foilDoubleClickEnabled = Convert.ToBoolean(checkBox12.IsChecked);
-                // Index 1 of comboBox5 means VLC, index 0 the built-in player; this order must
+                pinFoilOverview = Convert.ToBoolean(chkPinFoilOverview.IsChecked);
+                globalPinFoilOverview = Convert.ToBoolean(chkGlobalPinFoilOverview.IsChecked);
+                foilDoubleClickEnabled = Convert.ToBoolean(chkFoilDoubleClick.IsChecked);
+                // Index 1 of cmbVideoEngine means VLC, index 0 the built-in player; this order must
                 // match the XAML items.
-                useVLC = comboBox5.SelectedIndex == 1;
+                useVLC = cmbVideoEngine.SelectedIndex == 1;
 
                 // Only warns here; the choice of VLC is kept and saved even if the path check
                 // fails.
@@ -970,11 +970,11 @@ namespace SolreTro
             return false;
         }
 
-        private void comboBox5_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void cmbVideoEngine_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
 
-            switch (comboBox5.SelectedIndex)
+            switch (cmbVideoEngine.SelectedIndex)
             {
                 case 0:
                     btnSearchVlc.Foreground = System.Windows.Media.Brushes.Gray;
@@ -1001,10 +1001,10 @@ namespace SolreTro
             }
         }
 
-        private void CheckBox10_CheckedChanged(object sender, RoutedEventArgs e)
+        private void ChkPinFoilOverview_CheckedChanged(object sender, RoutedEventArgs e)
         {
             // The global pin option is only available while the local pin option is checked.
-            checkBox11.IsEnabled = (checkBox10.IsChecked == true);
+            chkGlobalPinFoilOverview.IsEnabled = (chkPinFoilOverview.IsChecked == true);
         }
     }
 }
