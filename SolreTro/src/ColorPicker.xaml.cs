@@ -30,7 +30,7 @@ namespace SolreTro
         private Border[] customColors;
         /// <summary>
         /// Static, so recently used colours survive between dialogs for the life of the process;
-        /// capped at 10 by Button_Click.
+        /// capped at 10 by BtnOk_Click.
         /// </summary>
         private static List<string> lastUsedColors = new List<string>(10);
         public string ColorString
@@ -209,15 +209,15 @@ namespace SolreTro
             // startUpColor must be a name or hex string ColorConverter accepts; the TextChanged
             // handlers then fill the preview and sliders.
             Color currentColor = (Color)ColorConverter.ConvertFromString(startUpColor);
-            tb1.Text = currentColor.R.ToString();
-            tb2.Text = currentColor.G.ToString();
-            tb3.Text = currentColor.B.ToString();
+            tbRed.Text = currentColor.R.ToString();
+            tbGreen.Text = currentColor.G.ToString();
+            tbBlue.Text = currentColor.B.ToString();
             // No swatch matched the start colour, so the custom tab is shown with the preview
             // selected.
             if (selectedColor == null)
             {
                 Border_MouseLeftButtonDown(userDefinedPreview, null);
-                tabControl1.SelectedIndex = 1;
+                tabColors.SelectedIndex = 1;
             }
             initRunning = false;
         }
@@ -270,37 +270,37 @@ namespace SolreTro
         }
 
         /// <summary>
-        /// Empty boxes count as 0. tb1..tb3 are null while InitializeComponent is still firing
-        /// events for the XAML.
+        /// Empty boxes count as 0. tbRed, tbGreen and tbBlue are null while InitializeComponent is
+        /// still firing events for the XAML.
         /// </summary>
         private byte[] getRGBBytes()
         {
             byte[] retVal = new byte[3];
-            if (tb1 == null || tb1.Text.Trim() == "")
+            if (tbRed == null || tbRed.Text.Trim() == "")
             {
                 retVal[0] = Convert.ToByte(0);
             }
             else
             {
-                retVal[0] = Convert.ToByte(tb1.Text);
+                retVal[0] = Convert.ToByte(tbRed.Text);
             }
 
-            if (tb2 == null || tb2.Text.Trim() == "")
+            if (tbGreen == null || tbGreen.Text.Trim() == "")
             {
                 retVal[1] = Convert.ToByte(0);
             }
             else
             {
-                retVal[1] = Convert.ToByte(tb2.Text);
+                retVal[1] = Convert.ToByte(tbGreen.Text);
             }
 
-            if (tb3 == null || tb3.Text.Trim() == "")
+            if (tbBlue == null || tbBlue.Text.Trim() == "")
             {
                 retVal[2] = Convert.ToByte(0);
             }
             else
             {
-                retVal[2] = Convert.ToByte(tb3.Text);
+                retVal[2] = Convert.ToByte(tbBlue.Text);
             }
             
             return retVal;
@@ -333,31 +333,31 @@ namespace SolreTro
 
         private void updateSliders()
         {
-            if (tb1 != null && tb2 != null && tb3 != null && sl1 != null && sl2 != null && sl3 != null)
+            if (tbRed != null && tbGreen != null && tbBlue != null && slRed != null && slGreen != null && slBlue != null)
             {
-                if (tb1.Text.Trim() == "")
+                if (tbRed.Text.Trim() == "")
                 {
-                    sl1.Value = 0;
+                    slRed.Value = 0;
                 }
                 else
                 {
-                    sl1.Value = Convert.ToDouble(tb1.Text);
+                    slRed.Value = Convert.ToDouble(tbRed.Text);
                 }
-                if (tb2.Text.Trim() == "")
+                if (tbGreen.Text.Trim() == "")
                 {
-                    sl2.Value = 0;
-                }
-                else
-                {
-                    sl2.Value = Convert.ToDouble(tb2.Text);
-                }
-                if (tb3.Text.Trim() == "")
-                {
-                    sl3.Value = 0;
+                    slGreen.Value = 0;
                 }
                 else
                 {
-                    sl3.Value = Convert.ToDouble(tb3.Text);
+                    slGreen.Value = Convert.ToDouble(tbGreen.Text);
+                }
+                if (tbBlue.Text.Trim() == "")
+                {
+                    slBlue.Value = 0;
+                }
+                else
+                {
+                    slBlue.Value = Convert.ToDouble(tbBlue.Text);
                 }
             }
         }
@@ -412,28 +412,28 @@ namespace SolreTro
             }
         }
 
-        private void sl1_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void slRed_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // Leaves an empty box untouched so the user can clear it and type a new value.
-            if(tb1 != null && tb1.Text.Trim() != "")
+            if(tbRed != null && tbRed.Text.Trim() != "")
             {
-                tb1.Text = Math.Floor(sl1.Value).ToString();
+                tbRed.Text = Math.Floor(slRed.Value).ToString();
             }
         }
 
-        private void sl2_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void slGreen_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (tb2 != null && tb2.Text.Trim() != "")
+            if (tbGreen != null && tbGreen.Text.Trim() != "")
             { 
-                tb2.Text = Math.Floor(sl2.Value).ToString();
+                tbGreen.Text = Math.Floor(slGreen.Value).ToString();
             }
         }
 
-        private void sl3_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void slBlue_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (tb3 != null && tb3.Text.Trim() != "")
+            if (tbBlue != null && tbBlue.Text.Trim() != "")
             {
-                tb3.Text = Math.Floor(sl3.Value).ToString();
+                tbBlue.Text = Math.Floor(slBlue.Value).ToString();
             }
         }
         
@@ -457,9 +457,9 @@ namespace SolreTro
                 // Puts the "FF" alpha back after "#": "#FF8000" becomes "#FFFF8000". Input that
                 // cannot be parsed brings back the value held when the box got focus.
                 Color c = (Color)ColorConverter.ConvertFromString(tbHex.Text.Insert(1, "FF"));
-                tb1.Text = c.R.ToString();
-                tb2.Text = c.G.ToString();
-                tb3.Text = c.B.ToString();
+                tbRed.Text = c.R.ToString();
+                tbGreen.Text = c.G.ToString();
+                tbBlue.Text = c.B.ToString();
             }
             catch
             {
@@ -488,9 +488,9 @@ namespace SolreTro
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 Color c = getColorUnderMouse(this.colorImg);
-                this.tb1.Text = c.R.ToString();
-                this.tb2.Text = c.G.ToString();
-                this.tb3.Text = c.B.ToString();
+                this.tbRed.Text = c.R.ToString();
+                this.tbGreen.Text = c.G.ToString();
+                this.tbBlue.Text = c.B.ToString();
             }
         }
 
@@ -499,13 +499,13 @@ namespace SolreTro
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 Color c = getColorUnderMouse(this.grayColorImg);
-                this.tb1.Text = c.R.ToString();
-                this.tb2.Text = c.G.ToString();
-                this.tb3.Text = c.B.ToString();
+                this.tbRed.Text = c.R.ToString();
+                this.tbGreen.Text = c.G.ToString();
+                this.tbBlue.Text = c.B.ToString();
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
             // With nothing selected, the result is "Black".
             if (selectedColor != null) colorString = (string)selectedColor.Tag;
@@ -552,7 +552,7 @@ namespace SolreTro
             // A click passed on from code has no event args; a real double click acts like OK.
             if (e != null && e.ClickCount == 2)
             {
-                Button_Click(null, null);
+                BtnOk_Click(null, null);
             }
         }
 
