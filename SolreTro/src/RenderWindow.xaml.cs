@@ -106,26 +106,26 @@ namespace SolreTro{
         }
 
         /// <summary>
-        /// Only tb1 is tested. tb2 and tb3 are always switched together with it, so its state
-        /// stands for all three.
+        /// Only rasterFrame is tested. rasterHorizontal and rasterVertical are always switched
+        /// together with it, so its state stands for all three.
         /// </summary>
         public void AusrichtungsRaster(bool Active){
             if (Active)
             {
-                if (tb1.Visibility == Visibility.Collapsed)
+                if (rasterFrame.Visibility == Visibility.Collapsed)
                 {
-                    tb1.Visibility = Visibility.Visible;
-                    tb2.Visibility = Visibility.Visible;
-                    tb3.Visibility = Visibility.Visible;
+                    rasterFrame.Visibility = Visibility.Visible;
+                    rasterHorizontal.Visibility = Visibility.Visible;
+                    rasterVertical.Visibility = Visibility.Visible;
                 }
             }
             else
             {
-                if (tb1.Visibility == Visibility.Visible)
+                if (rasterFrame.Visibility == Visibility.Visible)
                 {
-                    tb1.Visibility = Visibility.Collapsed;
-                    tb2.Visibility = Visibility.Collapsed;
-                    tb3.Visibility = Visibility.Collapsed;
+                    rasterFrame.Visibility = Visibility.Collapsed;
+                    rasterHorizontal.Visibility = Visibility.Collapsed;
+                    rasterVertical.Visibility = Visibility.Collapsed;
                 }
             }
         }
