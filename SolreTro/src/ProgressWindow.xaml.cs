@@ -45,12 +45,12 @@ namespace SolreTro
                 progress = percent;
                 // Bar width scales to the 360-pixel track inside the 362-wide border with its
                 // 1-pixel edges; e.g. 25% gives 90 pixels.
-                bd2.Width = 360 * (progress / 100.0);
+                bdProgress.Width = 360 * (progress / 100.0);
                 // Below 8% the bar is too narrow for the label, so it stays hidden and the fade-in
                 // is re-armed to play again once 8% is reached.
                 if (progress >= 8)
                 {
-                    tb1.Text = progress.ToString() + "%";
+                    tbPercent.Text = progress.ToString() + "%";
                     if (!fadeInStarted)
                     {
                         fadeInStarted = true;
@@ -60,14 +60,14 @@ namespace SolreTro
                     // cancel button stays disabled otherwise.
                     if (progress == 100) //Done
                     {
-                        button1.Content = "Schließen";
-                        button1.IsEnabled = true;
+                        btnAbortClose.Content = "Schließen";
+                        btnAbortClose.IsEnabled = true;
                     }
                 }
                 else
                 {
-                    tb1.Text = "";
-                    tb1.Opacity = 0;
+                    tbPercent.Text = "";
+                    tbPercent.Opacity = 0;
                     fadeInStarted = false;
                 }
             }
@@ -95,16 +95,16 @@ namespace SolreTro
                 "Warnung", MessageBoxButton.YesNo,
                 MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
             {
-                button1.IsEnabled = false;
+                btnAbortClose.IsEnabled = false;
                 return true;
             }
             return false;
         }
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BtnAbortClose_Click(object sender, RoutedEventArgs e)
         {
             // The button's role is read from its caption, so this text must match the XAML and the
             // caption set at 100%.
-            if (button1.Content.ToString() == "Abbrechen")
+            if (btnAbortClose.Content.ToString() == "Abbrechen")
                 aborted = abortAccepted();
             else //schließen
                 Close();
