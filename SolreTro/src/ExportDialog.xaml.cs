@@ -28,7 +28,7 @@ namespace SolreTro
             chkCr2.IsChecked = Einstellungen.Cr2Merging;
             chkAbl.IsChecked = Einstellungen.ExportRelAbl;
 
-            btn1.Focus();
+            btnExport.Focus();
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -54,7 +54,7 @@ namespace SolreTro
             chkCr2.IsEnabled = true;
         }
 
-        private void Btn1_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void BtnExport_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             DialogResult = true;
 

@@ -28,7 +28,7 @@ namespace SolreTro
             tOk = new Thickness(1);
             tError = new Thickness(2);
 
-            tb1.Focus();
+            tbName.Focus();
         }
 
         private bool isValidFilename(string testName)
@@ -48,31 +48,31 @@ namespace SolreTro
 
         private void showError(SolidColorBrush errorBrush, string errorText)
         {
-            tb1.BorderBrush = errorBrush;
-            tb1.BorderThickness = tError;
+            tbName.BorderBrush = errorBrush;
+            tbName.BorderThickness = tError;
             fText.Text = errorText;
             fText.Foreground = errorBrush;
             fText.Visibility = System.Windows.Visibility.Visible;
-            btn1.Visibility = System.Windows.Visibility.Hidden;
+            btnOk.Visibility = System.Windows.Visibility.Hidden;
         }
 
         private void resetError()
         {
-            tb1.BorderBrush = Brushes.Black;
-            tb1.BorderThickness = tOk;
+            tbName.BorderBrush = Brushes.Black;
+            tbName.BorderThickness = tOk;
             fText.Visibility = System.Windows.Visibility.Hidden;
-            btn1.Visibility = System.Windows.Visibility.Visible;
+            btnOk.Visibility = System.Windows.Visibility.Visible;
         }
         #endregion        
         
         #region Events
         /// <summary>
         /// While the name is invalid, the OK button is hidden, which also blocks Return in
-        /// tb1_KeyDown.
+        /// tbName_KeyDown.
         /// </summary>
-        private void tb1_TextChanged(object sender, TextChangedEventArgs e)
+        private void tbName_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (isValidFilename(tb1.Text))
+            if (isValidFilename(tbName.Text))
             {
                 resetError();
             }
@@ -86,36 +86,36 @@ namespace SolreTro
         /// The trimmed name is what gets checked and returned, and it must not match an existing
         /// .mmf file in FoilsPath.
         /// </summary>
-        private void btn1_Click(object sender, RoutedEventArgs e)
+        private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (tb1.Text.Trim() == "")
+            if (tbName.Text.Trim() == "")
             {
                 // Orange marks a rejected submit, while red marks an invalid character typed.
                 showError(Brushes.Orange, "Der Folienname darf nicht leer sein.");
-                tb1.Focus();
+                tbName.Focus();
             }
-            else if (!File.Exists(Einstellungen.FoilsPath + "\\" + tb1.Text.Trim() + ".mmf"))
+            else if (!File.Exists(Einstellungen.FoilsPath + "\\" + tbName.Text.Trim() + ".mmf"))
             {
-                selectedName = tb1.Text.Trim();
+                selectedName = tbName.Text.Trim();
                 this.Close();
             }
             else
             {
                 showError(Brushes.Orange, "Der Folienname existiert schon. Bitte wählen Sie einen anderen.");
-                tb1.Focus();
+                tbName.Focus();
             }
         }
 
-        private void tb1_KeyDown(object sender, KeyEventArgs e)
+        private void tbName_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
                 this.Close();
             }
-            else if (btn1.Visibility == System.Windows.Visibility.Visible && e.Key == Key.Return)
+            else if (btnOk.Visibility == System.Windows.Visibility.Visible && e.Key == Key.Return)
             {
-                // Passing null is possible because btn1_Click uses neither argument.
-                btn1_Click(null, null);
+                // Passing null is possible because btnOk_Click uses neither argument.
+                btnOk_Click(null, null);
             }
         }
         #endregion
