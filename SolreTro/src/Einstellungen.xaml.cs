@@ -497,20 +497,20 @@ namespace SolreTro
                 Directory.CreateDirectory(foilsPath);
             }
 
-            if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro"))
+            if (!Directory.Exists(appDataPath))
             {
-                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro");
+                Directory.CreateDirectory(appDataPath);
             }
 
             // On first start the shipped defaultConfig.xml is copied in, so Save can always load
             // an existing file and only update its nodes.
-            if (!File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro\\config.xml"))
+            if (!File.Exists(appDataPath + "\\config.xml"))
             {
-                File.Copy(AppDomain.CurrentDomain.BaseDirectory + "\\defaultConfig.xml", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro\\config.xml");
+                File.Copy(AppDomain.CurrentDomain.BaseDirectory + "\\defaultConfig.xml", appDataPath + "\\config.xml");
 
             }
 
-            using (XmlTextReader reader = new XmlTextReader(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro\\config.xml"))
+            using (XmlTextReader reader = new XmlTextReader(appDataPath + "\\config.xml"))
             {
 
 
@@ -729,7 +729,7 @@ namespace SolreTro
             XmlDocument xmldoc = new XmlDocument();
             // Loads the current file and overwrites only the listed nodes, so any other content in
             // config.xml is preserved.
-            xmldoc.Load(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro\\config.xml");
+            xmldoc.Load(appDataPath + "\\config.xml");
 
             XmlHelper.SetXmlNode(xmldoc, "VImg-ID", previewDecodeHIndex.ToString());
             XmlHelper.SetXmlNode(xmldoc, "ADuration-ID", crossFadeIndex.ToString());
@@ -763,7 +763,7 @@ namespace SolreTro
             XmlHelper.SetXmlNode(xmldoc, "fastSearchPath", fastSearchPath);
             XmlHelper.SetXmlNode(xmldoc, "userDefinedFadeTime", userDefinedFadeTime.ToString());
 
-            xmldoc.Save(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\SolreTro\\config.xml");
+            xmldoc.Save(appDataPath + "\\config.xml");
         }
 
         #endregion
