@@ -116,9 +116,8 @@ namespace SolreTro
                             primaryMonitor.MonitorWidth * primaryMonitor.ScalingFactor / monitore[i].ScaledWidth / skalXY); //cross monitor scaling (different dpi support)
                         // Offsets are divided by the primary factor so all screens share one
                         // coordinate space; with factor 1.5, offset 3840 becomes 2560.
-                        double oT = monitore[i].OffsetTop / primaryMonitor.ScalingFactor,
-                        oL = monitore[i].OffsetLeft / primaryMonitor.ScalingFactor;
-                        monitore[i].SetOffset(oT, oL);
+                        monitore[i].SetOffset(monitore[i].OffsetTop / primaryMonitor.ScalingFactor,
+                            monitore[i].OffsetLeft / primaryMonitor.ScalingFactor);
                     }
                 }
             }

@@ -278,7 +278,7 @@ namespace SolreTro
             byte[] retVal = new byte[3];
             if (tbRed == null || tbRed.Text.Trim() == "")
             {
-                retVal[0] = Convert.ToByte(0);
+                retVal[0] = 0;
             }
             else
             {
@@ -287,7 +287,7 @@ namespace SolreTro
 
             if (tbGreen == null || tbGreen.Text.Trim() == "")
             {
-                retVal[1] = Convert.ToByte(0);
+                retVal[1] = 0;
             }
             else
             {
@@ -296,7 +296,7 @@ namespace SolreTro
 
             if (tbBlue == null || tbBlue.Text.Trim() == "")
             {
-                retVal[2] = Convert.ToByte(0);
+                retVal[2] = 0;
             }
             else
             {

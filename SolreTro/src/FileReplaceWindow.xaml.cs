@@ -47,7 +47,7 @@ namespace SolreTro
             ablItems = Ablitems;
 
             dlg = new OpenFileDialog();
-            dlg.Filter = Einstellungen.FileFilter; ;
+            dlg.Filter = Einstellungen.FileFilter;
             dlg.FilterIndex = Einstellungen.FileFilterIndex;
             dlg.Title = "Pfad ändern";
             dlg.ValidateNames = true;
@@ -83,7 +83,7 @@ namespace SolreTro
             {
                 ((ablImportItem)((ListBoxItem)lb.SelectedItem).Tag).Path = dlg.FileName;
 
-                lb.Items.Remove((ListBoxItem)lb.SelectedItem);
+                lb.Items.Remove(lb.SelectedItem);
 
                 // The window closes as Correct once every missing item has a new path.
                 closeIfOk();

@@ -180,7 +180,7 @@ namespace SolreTro
                 fd.Background = Brushes.Black;
                 fd.Foreground = Brushes.White;
 
-                RtfFoil.FillFoilWithRtf(fd, ((RtfFoil)(elem)).FoilDocumentData);
+                RtfFoil.FillFoilWithRtf(fd, ((RtfFoil)elem).FoilDocumentData);
 
                 ((RichTextBox)vbRtf[frzIndex].Child).Width = ((RtfFoil)elem).GetRTBWidth();
                 ((RichTextBox)vbRtf[frzIndex].Child).Document = fd;

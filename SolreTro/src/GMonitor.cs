@@ -44,7 +44,7 @@ namespace SolreTro
         {
             // Rounding to two decimals means factors such as 1.004 count as unscaled, so no
             // percentage line is shown for them.
-            get { return Math.Round(scalingFactor, 2)==1 ? false : true; }
+            get { return Math.Round(scalingFactor, 2) != 1; }
         }
         public bool IsPrimary 
         {
@@ -57,8 +57,7 @@ namespace SolreTro
         public string Beschreibung
         {
             get {
-                string s = "";
-                s =  monitorWidth.ToString()+" x "+monitorHeight.ToString();
+                string s = monitorWidth.ToString()+" x "+monitorHeight.ToString();
                 if (HasScaling) 
                     s +="\r\n" + Math.Round( scalingFactor*100).ToString()+"% Skalierung";
                 if (isPresentationMon)

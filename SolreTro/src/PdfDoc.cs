@@ -132,7 +132,6 @@ namespace SolreTro
 
         public override async Task<bool> PrepareNextAvImg()
         {
-            bool lastPage;
             // Moves the AV page forward only while a next page exists; returns true once it is on
             // the last page.
             if (avSeite + 1 < Seitenanzahl)
@@ -145,9 +144,7 @@ namespace SolreTro
                 }
                 roomUp();
             }
-            lastPage = (avSeite == Seitenanzahl - 1);
-
-            return lastPage;
+            return avSeite == Seitenanzahl - 1;
         }
         /// <summary>
         /// Stores one less than the page, so the next PrepareNextAvImg prepares exactly that page.

@@ -187,7 +187,6 @@ namespace SolreTro
 
         public override async Task<bool> PrepareNextAvImg()
         {
-            bool lastPage;
             if (avSeite + 1 < Seitenanzahl)
             {
                 avSeite++;
@@ -198,9 +197,7 @@ namespace SolreTro
                 }
                 roomUp();
             }
-            lastPage = (avSeite == Seitenanzahl - 1);
-
-            return lastPage;
+            return avSeite == Seitenanzahl - 1;
         }
         public override void SetNextAvImg(int page)
         {

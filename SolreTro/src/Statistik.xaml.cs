@@ -33,11 +33,11 @@ namespace SolreTro
             }
             else if(ByteSize < 1073741824)
             {
-                result = Math.Round(((double)ByteSize / (double)1048576), 1).ToString() + " MB";
+                result = Math.Round(((double)ByteSize / 1048576), 1).ToString() + " MB";
             }
             else
             {
-                result = Math.Round(((double)ByteSize / (double)1073741824), 2).ToString() + " GB";
+                result = Math.Round(((double)ByteSize / 1073741824), 2).ToString() + " GB";
             }
             return result;
         }
