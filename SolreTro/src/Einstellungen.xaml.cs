@@ -515,150 +515,150 @@ namespace SolreTro
 
 
 
-                // count records which known element is open, so the following Text node is routed
-                // to the right field. It is reset on every EndElement, so text outside a known
+                // activeSetting records which known element is open, so the following Text node is
+                // routed to the right field. It is reset on every EndElement, so text outside a known
                 // element is ignored.
-                int count = -1;
+                int activeSetting = -1;
                 while (reader.Read())
                 {
                     switch (reader.NodeType)
                     {
                         case XmlNodeType.Element:
-                            // Unknown element names leave count unchanged; their text is then
-                            // dropped only if an EndElement came before, which keeps nested or
-                            // unknown tags from overwriting settings.
+                            // Unknown element names leave activeSetting unchanged; their text is
+                            // then dropped only if an EndElement came before, which keeps nested
+                            // or unknown tags from overwriting settings.
                             if (reader.Name == "VImg-ID")
-                                count = 0;
+                                activeSetting = 0;
                             if (reader.Name == "ADuration-ID")
-                                count = 1;
+                                activeSetting = 1;
                             if (reader.Name == "warningAtClosing")
-                                count = 2;
+                                activeSetting = 2;
                             if (reader.Name == "warningAtMarker")
-                                count = 3;
+                                activeSetting = 3;
                             if (reader.Name == "exportMode")
-                                count = 4;
+                                activeSetting = 4;
                             if (reader.Name == "rendererBG")
-                                count = 5;
+                                activeSetting = 5;
                             if (reader.Name == "picFormat")
-                                count = 6;
+                                activeSetting = 6;
                             if (reader.Name == "startWithLastCompilation")
-                                count = 7;
+                                activeSetting = 7;
                             if (reader.Name == "cr2Merging")
-                                count = 8;
+                                activeSetting = 8;
                             if (reader.Name == "presenterMode")
-                                count = 9;
+                                activeSetting = 9;
                             if (reader.Name == "avInterval")
-                                count = 10;
+                                activeSetting = 10;
                             if (reader.Name == "avRepeat")
-                                count = 11;
+                                activeSetting = 11;
                             if (reader.Name == "avRandom")
-                                count = 12;
+                                activeSetting = 12;
                             if (reader.Name == "avOnlyMarked")
-                                count = 13;
+                                activeSetting = 13;
                             if (reader.Name == "rndAllowBlurry")
-                                count = 14;
+                                activeSetting = 14;
                             if (reader.Name == "logoPath")
-                                count = 15;
+                                activeSetting = 15;
                             if (reader.Name == "frz1Path")
-                                count = 16;
+                                activeSetting = 16;
                             if (reader.Name == "frz2Path")
-                                count = 17;
+                                activeSetting = 17;
                             if (reader.Name == "frz3Path")
-                                count = 18;
+                                activeSetting = 18;
                             if (reader.Name == "frz4Path")
-                                count = 19;
+                                activeSetting = 19;
                             if (reader.Name == "useVlc")
-                                count = 20;
+                                activeSetting = 20;
                             if (reader.Name == "vlcPath")
-                                count = 21;
+                                activeSetting = 21;
                             if (reader.Name == "xpsLastFoilBlack")
-                                count = 22;
+                                activeSetting = 22;
                             if (reader.Name == "pdfLastFoilBlack")
-                                count = 23;
+                                activeSetting = 23;
                             if (reader.Name == "pptLastFoilBlack")
-                                count = 24;
+                                activeSetting = 24;
                             if (reader.Name == "exportRelAbl")
-                                count = 25;
+                                activeSetting = 25;
                             if (reader.Name == "pinFoilOverview")
-                                count = 26;
+                                activeSetting = 26;
                             if (reader.Name == "globalPinFoilOverview")
-                                count = 27;
+                                activeSetting = 27;
                             if (reader.Name == "foilDoubleClickEnabled")
-                                count = 28;
+                                activeSetting = 28;
                             if (reader.Name == "fastSearchPath")
-                                count = 29;
+                                activeSetting = 29;
                             if (reader.Name == "userDefinedFadeTime")
-                                count = 30;
+                                activeSetting = 30;
                             break;
                         case XmlNodeType.Text:
                             // Convert.ToInt32 and Convert.ToBoolean throw on malformed text, which
                             // aborts the whole load and leaves later settings at their previous
                             // values.
-                            if (count == 0)
+                            if (activeSetting == 0)
                                 previewDecodeHIndex = Convert.ToInt32(reader.Value);
-                            if (count == 1)
+                            if (activeSetting == 1)
                                 crossFadeIndex = Convert.ToInt32(reader.Value);
-                            if (count == 2)
+                            if (activeSetting == 2)
                                 closeSecureQuestion = Convert.ToBoolean(reader.Value);
-                            if (count == 3)
+                            if (activeSetting == 3)
                                 markerSecureQuestion = Convert.ToBoolean(reader.Value);
-                            if (count == 4)
+                            if (activeSetting == 4)
                                 exportIndex = Convert.ToInt32(reader.Value);
-                            if (count == 5)
+                            if (activeSetting == 5)
                                 rendererBG = reader.Value;
-                            if (count == 6)
+                            if (activeSetting == 6)
                                 formatIndex = Convert.ToInt32(reader.Value);
-                            if (count == 7)
+                            if (activeSetting == 7)
                                 startWithLastCompilation = Convert.ToBoolean(reader.Value);
-                            if (count == 8)
+                            if (activeSetting == 8)
                                 cr2Merging = Convert.ToBoolean(reader.Value);
-                            if (count == 9)
+                            if (activeSetting == 9)
                                 presenterMode = Convert.ToBoolean(reader.Value);
-                            if (count == 10)
+                            if (activeSetting == 10)
                                 avInterval = Convert.ToInt32(reader.Value);
-                            if (count == 11)
+                            if (activeSetting == 11)
                                 avRepeat = Convert.ToBoolean(reader.Value);
-                            if (count == 12)
+                            if (activeSetting == 12)
                                 avRandom = Convert.ToBoolean(reader.Value);
-                            if (count == 13)
+                            if (activeSetting == 13)
                                 avOnlyMarked = Convert.ToBoolean(reader.Value);
-                            if (count == 14)
+                            if (activeSetting == 14)
                                 rndAllowBlurry = Convert.ToBoolean(reader.Value);
-                            if (count == 15)
+                            if (activeSetting == 15)
                                 logoPath = reader.Value;
-                            if (count == 16)
+                            if (activeSetting == 16)
                                 freezerPaths[0] = reader.Value;
-                            if (count == 17)
+                            if (activeSetting == 17)
                                 freezerPaths[1] = reader.Value;
-                            if (count == 18)
+                            if (activeSetting == 18)
                                 freezerPaths[2] = reader.Value;
-                            if (count == 19)
+                            if (activeSetting == 19)
                                 freezerPaths[3] = reader.Value;
-                            if (count == 20)
+                            if (activeSetting == 20)
                                 useVLC = Convert.ToBoolean(reader.Value);
-                            if (count == 21)
+                            if (activeSetting == 21)
                                 vlcPath = reader.Value;
-                            if (count == 22)
+                            if (activeSetting == 22)
                                 xpsLastFoilBlack = Convert.ToBoolean(reader.Value);
-                            if (count == 23)
+                            if (activeSetting == 23)
                                 pdfLastFoilBlack = Convert.ToBoolean(reader.Value);
-                            if (count == 24)
+                            if (activeSetting == 24)
                                 pptLastFoilBlack = Convert.ToBoolean(reader.Value);
-                            if (count == 25)
+                            if (activeSetting == 25)
                                 exportRelAbl = Convert.ToBoolean(reader.Value);
-                            if (count == 26)
+                            if (activeSetting == 26)
                                 pinFoilOverview = Convert.ToBoolean(reader.Value);
-                            if (count == 27)
+                            if (activeSetting == 27)
                                 globalPinFoilOverview = Convert.ToBoolean(reader.Value);
-                            if (count == 28)
+                            if (activeSetting == 28)
                                 foilDoubleClickEnabled = Convert.ToBoolean(reader.Value);
-                            if (count == 29)
+                            if (activeSetting == 29)
                                 fastSearchPath = reader.Value;
-                            if (count == 30)
+                            if (activeSetting == 30)
                                 userDefinedFadeTime = Convert.ToInt32(reader.Value);
                             break;
                         case XmlNodeType.EndElement:
-                            count = -1;
+                            activeSetting = -1;
                             break;
                     }
                 }
@@ -913,7 +913,7 @@ namespace SolreTro
         {
             if (useVLC)
             {
-                // Both a missing libvlc.dll or vlc.exe and a 32-bit vlc.exe count as "not found",
+                // Both a missing libvlc.dll or vlc.exe and a 32-bit vlc.exe activeSetting as "not found",
                 // so a valid 32-bit install still triggers the warning or the fallback.
                 if (!CheckVlcPath(vlcPath) || IsExec32Bit(vlcPath + @"\vlc.exe"))
                 {
