@@ -516,8 +516,8 @@ namespace SolreTro
 
 
                 // activeSetting records which known element is open, so the following Text node is
-                // routed to the right field. It is reset on every EndElement, so text outside a known
-                // element is ignored.
+                // routed to the right field. It is reset on every EndElement, so text outside a
+                // known element is ignored.
                 int activeSetting = -1;
                 while (reader.Read())
                 {
@@ -913,7 +913,7 @@ namespace SolreTro
         {
             if (useVLC)
             {
-                // Both a missing libvlc.dll or vlc.exe and a 32-bit vlc.exe activeSetting as "not found",
+                // Both a missing libvlc.dll or vlc.exe and a 32-bit vlc.exe count as "not found",
                 // so a valid 32-bit install still triggers the warning or the fallback.
                 if (!CheckVlcPath(vlcPath) || IsExec32Bit(vlcPath + @"\vlc.exe"))
                 {
