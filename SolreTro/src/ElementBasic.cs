@@ -138,21 +138,31 @@ namespace SolreTro
         }
 
         /// <summary>
+        /// Copies the file into the freezer folder and returns the path of the copy. The name is
+        /// the time as HHmmss followed by the index and the extension, e.g. 14:05:09 with index 3
+        /// gives "1405093.png", so two saves in the same second with the same index overwrite each
+        /// other.
+        /// </summary>
+        protected static async Task<string> copyFileToFreezer(string sourcePath, string extension, int frzIndex)
+        {
+            string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + extension;
+
+            using (Stream source = File.OpenRead(sourcePath))
+            using (Stream destination = File.Create(destPath))
+                await source.CopyToAsync(destination);
+
+            return destPath;
+        }
+
+        /// <summary>
         /// Copies the picture file into the freezer folder and returns the loaded copy; any
-        /// failure yields null. The name is the time as HHmmss followed by the index, so two saves
-        /// in the same second with the same index overwrite each other.
+        /// failure yields null.
         /// </summary>
         protected static async Task<ElementBasic> copyToFreezer(string sourcePath, string extension, int frzIndex)
         {
             try
             {
-                string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + extension;
-
-                using (Stream source = File.OpenRead(sourcePath))
-                using (Stream destination = File.Create(destPath))
-                    await source.CopyToAsync(destination);
-
-                Bild frz = new Bild(destPath, true);
+                Bild frz = new Bild(await copyFileToFreezer(sourcePath, extension, frzIndex), true);
                 await frz.LoadContentAsync(true);
                 return frz;
             }

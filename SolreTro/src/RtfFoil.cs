@@ -304,18 +304,8 @@ namespace SolreTro
         {
             try
             {
-                // The copy is named from the time of day, the index and the original extension,
-                // e.g. 14:05:09 with index 3 gives "1405093.mmf". File.Create overwrites an
-                // existing file of that name.
-                string destPath = Einstellungen.FreezerPath + @"\" + DateTime.Now.ToString("HHmmss") + frzIndex.ToString() + Finfo.Extension;
-                using (var source = File.OpenRead(path))
-                {
-                    using (var destination = File.Create(destPath))
-                    {
-                        await source.CopyToAsync(destination);
-                    }
-                }
-                return new RtfFoil(destPath);
+                // The copy keeps the original extension, e.g. "1405093.mmf".
+                return new RtfFoil(await copyFileToFreezer(path, Finfo.Extension, frzIndex));
             }
             catch
             {
